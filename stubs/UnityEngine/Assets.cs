@@ -1,0 +1,344 @@
+// Stand-in for the Unity engine (UnityEngine): asset bundles, assets and the components that draw.
+// Nothing is drawn; art is a blank placeholder of its name, and components hold their values.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        internal byte[] m_Bytes = new byte[0];
+
+        public byte[] bytes
+        {
+            get { return m_Bytes; }
+        }
+
+        public string text
+        {
+            get { return System.Text.Encoding.UTF8.GetString(m_Bytes); }
+        }
+    }
+
+    public class Texture : Object
+    {
+        public int width;
+        public int height;
+    }
+
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+        }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture;
+    }
+
+    public class Material : Object
+    {
+        public Texture mainTexture;
+        public Vector2 mainTextureOffset;
+        public Color color = Color.white;
+    }
+
+    public class Font : Object { }
+
+    public class RuntimeAnimatorController : Object { }
+
+    public class AudioClip : Object { }
+
+    public class AssetBundleRequest : AsyncOperation
+    {
+        internal Object m_Asset;
+
+        public Object asset
+        {
+            get { return m_Asset; }
+        }
+    }
+
+    /// <summary>A bundle is a zip archive of named entries.</summary>
+    public class AssetBundle : Object
+    {
+        internal static List<AssetBundle> Loaded = new List<AssetBundle>();
+        Dictionary<string, byte[]> entries = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+        Dictionary<string, Object> assets = new Dictionary<string, Object>();
+
+        public static AssetBundle LoadFromMemory(byte[] binary)
+        {
+            AssetBundle ab = new AssetBundle();
+            try
+            {
+                using (ZipArchive zip = new ZipArchive(new MemoryStream(binary), ZipArchiveMode.Read))
+                {
+                    foreach (ZipArchiveEntry e in zip.Entries)
+                    {
+                        MemoryStream ms = new MemoryStream();
+                        using (Stream s = e.Open())
+                            s.CopyTo(ms);
+                        ab.entries[Path.GetFileNameWithoutExtension(e.FullName)] = ms.ToArray();
+                    }
+                }
+            }
+            catch (InvalidDataException)
+            {
+                Debug.LogError("Failed to decompress data for the AssetBundle 'Memory'.");
+                return null;
+            }
+            Loaded.Add(ab);
+            return ab;
+        }
+
+        public Object LoadAsset(string name, Type type)
+        {
+            byte[] data;
+            if (m_Destroyed || !entries.TryGetValue(name, out data))
+                return null;
+            string key = type.Name + ":" + name;
+            Object obj;
+            if (assets.TryGetValue(key, out obj) && obj != null)
+                return obj;
+            if (type == typeof(TextAsset) || type == typeof(Object))
+                obj = new TextAsset { m_Bytes = data };
+            else if (type == typeof(GameObject))
+            {
+                GameObject go = new GameObject(name);
+                Scene.Roots.Remove(go);
+                obj = go;
+            }
+            else if (type == typeof(Texture2D) || type == typeof(Texture))
+                obj = new Texture2D(0, 0);
+            else if (type == typeof(Sprite))
+                obj = new Sprite { texture = new Texture2D(0, 0) };
+            else
+                obj = (Object)Activator.CreateInstance(type);
+            obj.name = name;
+            assets[key] = obj;
+            return obj;
+        }
+
+        public T LoadAsset<T>(string name) where T : Object
+        {
+            return (T)LoadAsset(name, typeof(T));
+        }
+
+        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
+        {
+            AssetBundleRequest req = new AssetBundleRequest();
+            req.m_Asset = LoadAsset<T>(name);
+            req.m_DoneFrame = Time.frameCount + 1;
+            return req;
+        }
+
+        public T[] LoadAllAssets<T>() where T : Object
+        {
+            List<T> list = new List<T>();
+            foreach (string name in entries.Keys)
+                list.Add(LoadAsset<T>(name));
+            return list.ToArray();
+        }
+
+        public string[] GetAllAssetNames()
+        {
+            return new List<string>(entries.Keys).ToArray();
+        }
+
+        /// <summary>Releases the data; with unloadAllLoadedObjects the assets made from it too.</summary>
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            if (unloadAllLoadedObjects)
+            {
+                foreach (Object obj in assets.Values)
+                    Scene.DoDestroy(obj);
+            }
+            assets.Clear();
+            entries.Clear();
+            Loaded.Remove(this);
+            m_Destroyed = true;
+        }
+    }
+
+    public class Mesh : Object
+    {
+        public Vector3[] vertices = new Vector3[0];
+        public int[] triangles = new int[0];
+        public Vector2[] uv = new Vector2[0];
+        public Color[] colors = new Color[0];
+
+        public int vertexCount
+        {
+            get { return vertices.Length; }
+        }
+
+        public void Clear()
+        {
+            vertices = new Vector3[0];
+            triangles = new int[0];
+            uv = new Vector2[0];
+            colors = new Color[0];
+        }
+    }
+
+    public class MeshFilter : Component
+    {
+        Mesh m_Mesh;
+
+        public Mesh mesh
+        {
+            get
+            {
+                if (m_Mesh == null)
+                    m_Mesh = new Mesh();
+                return m_Mesh;
+            }
+            set { m_Mesh = value; }
+        }
+
+        public Mesh sharedMesh
+        {
+            get { return mesh; }
+            set { m_Mesh = value; }
+        }
+    }
+
+    public class Renderer : Component
+    {
+        public bool enabled = true;
+        public Material material = new Material();
+        public int sortingOrder;
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public enum TextAnchor
+    {
+        UpperLeft,
+        UpperCenter,
+        UpperRight,
+        MiddleLeft,
+        MiddleCenter,
+        MiddleRight,
+        LowerLeft,
+        LowerCenter,
+        LowerRight,
+    }
+
+    public class TextMesh : Component
+    {
+        public string text = string.Empty;
+        public Color color = Color.white;
+        public TextAnchor anchor;
+        public Font font;
+        public int fontSize;
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled = true;
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 size = Vector3.one;
+        public Vector3 center;
+    }
+
+    public class Animator : Behaviour
+    {
+        public RuntimeAnimatorController runtimeAnimatorController;
+        public float speed = 1f;
+        string strState = string.Empty;
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo(strState);
+        }
+
+        public void Play(string stateName)
+        {
+            strState = stateName;
+        }
+
+        public void Play(string stateName, int layer, float normalizedTime)
+        {
+            strState = stateName;
+        }
+
+        public void SetTrigger(string name)
+        {
+            strState = name;
+        }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        string strName;
+
+        internal AnimatorStateInfo(string name)
+        {
+            strName = name;
+        }
+
+        public bool IsName(string name)
+        {
+            return strName == name;
+        }
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public bool loop;
+        public bool mute;
+        public float volume = 1f;
+        public bool isPlaying { get; private set; }
+
+        public void Play() { isPlaying = clip != null; }
+        public void Stop() { isPlaying = false; }
+        public void PlayOneShot(AudioClip c) { }
+    }
+
+    public class Camera : Behaviour
+    {
+        public float orthographicSize = 640f;
+        public bool orthographic = true;
+        public Rect rect = new Rect(0, 0, 1, 1);
+        public float depth;
+
+        public static Camera main
+        {
+            get
+            {
+                GameObject go = GameObject.FindWithTag("MainCamera");
+                return go == null ? null : go.GetComponent<Camera>();
+            }
+        }
+
+        /// <summary>Screen pixels through the viewport, the orthographic size and the position.</summary>
+        public Vector3 ScreenToWorldPoint(Vector3 vScreen)
+        {
+            float fPixW = rect.width * Screen.width, fPixH = rect.height * Screen.height;
+            float fCenterX = rect.x * Screen.width + fPixW / 2, fCenterY = rect.y * Screen.height + fPixH / 2;
+            float fUnit = 2 * orthographicSize / fPixH;
+            Vector3 vPos = transform.position;
+            return new Vector3(vPos.x + (vScreen.x - fCenterX) * fUnit, vPos.y + (vScreen.y - fCenterY) * fUnit, vPos.z + vScreen.z);
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 vWorld)
+        {
+            float fPixW = rect.width * Screen.width, fPixH = rect.height * Screen.height;
+            float fCenterX = rect.x * Screen.width + fPixW / 2, fCenterY = rect.y * Screen.height + fPixH / 2;
+            float fUnit = 2 * orthographicSize / fPixH;
+            Vector3 vPos = transform.position;
+            return new Vector3(fCenterX + (vWorld.x - vPos.x) / fUnit, fCenterY + (vWorld.y - vPos.y) / fUnit, vWorld.z - vPos.z);
+        }
+    }
+}
