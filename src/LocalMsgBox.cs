@@ -8,6 +8,7 @@ public enum MsgType
     Type_ConnectFail,
     Type_VerSionFail,
     Type_ReStart,
+    None,
 }
 
 public class LocalMsgBox : MonoBehaviour {
@@ -45,7 +46,7 @@ public class LocalMsgBox : MonoBehaviour {
                 btn.onClick.AddListener(ReStartGame);
                 BtnText.text = "ReStart";
                 break;
-            // Only reached for values outside the declared MsgType members.
+            // MsgType.None, and values outside the declared members, only close the box.
             default:
                 btn.onClick.AddListener(CloseUi);
                 BtnText.text = "Ok";
