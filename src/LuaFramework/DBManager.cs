@@ -1,6 +1,11 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using Microsoft.Data.Sqlite;
 using UnityEngine;
+using quicksdk.SimpleJSON;
 
 namespace LuaFramework
 {
@@ -10,31 +15,229 @@ namespace LuaFramework
         public byte[] ByteData;
     }
 
+    /// <summary>
+    /// 本地数据库：one key → blob table in the SQLite file; bundles made from blobs stay loaded until
+    /// they are released.
+    /// </summary>
     public class DBManager : Base
     {
+        private SqliteConnection DBConnect;
+        private Dictionary<string, AssetBundle> BundleList = new Dictionary<string, AssetBundle>();
+
+        private string DBPath
+        {
+            get { return Application.persistentDataPath + "/DataFile.db"; }
+        }
+
+        private bool Open(string strPath)
+        {
+            Close();
+            try
+            {
+                DBConnect = new SqliteConnection("Data Source=" + strPath + ";Pooling=False");
+                DBConnect.Open();
+                Execute("CREATE TABLE IF NOT EXISTS datatable (key TEXT PRIMARY KEY, value BLOB)", null, null);
+                return true;
+            }
+            catch (Exception e)
+            {
+                Util.Log("DB open fail " + e.Message, true);
+                Close();
+                return false;
+            }
+        }
+
+        private void Close()
+        {
+            if (DBConnect != null)
+            {
+                DBConnect.Dispose();
+                DBConnect = null;
+            }
+        }
+
+        private object Execute(string strSql, string key, byte[] data)
+        {
+            if (DBConnect == null && !Open(DBPath))
+            {
+                return null;
+            }
+            using (SqliteCommand cmd = DBConnect.CreateCommand())
+            {
+                cmd.CommandText = strSql;
+                if (key != null)
+                {
+                    cmd.Parameters.AddWithValue("$key", key);
+                }
+                if (data != null)
+                {
+                    cmd.Parameters.AddWithValue("$value", data);
+                }
+                return cmd.ExecuteScalar();
+            }
+        }
+
         public void SetDBCtr(DBCtrlType type, string key, byte[] data = null, Action<DBCtrData> call = null, Action<AssetBundle> abcall = null, bool bAB = false)
         {
-            throw new NotImplementedException();
+            DBCtrData result = new DBCtrData();
+            try
+            {
+                switch (type)
+                {
+                    case DBCtrlType.Type_Open:
+                        result.bSucces = Open(key);
+                        break;
+                    case DBCtrlType.Type_Get:
+                        if (bAB)
+                        {
+                            if (abcall != null)
+                            {
+                                abcall(GetBundle(key));
+                            }
+                            return;
+                        }
+                        result.ByteData = Execute("SELECT value FROM datatable WHERE key = $key", key, null) as byte[];
+                        result.bSucces = result.ByteData != null;
+                        break;
+                    case DBCtrlType.Type_Updata:
+                        Execute("INSERT OR REPLACE INTO datatable (key, value) VALUES ($key, $value)", key, data ?? new byte[0]);
+                        result.bSucces = DBConnect != null;
+                        break;
+                    case DBCtrlType.Type_Del:
+                        Execute("DELETE FROM datatable WHERE key = $key", key, null);
+                        result.bSucces = DBConnect != null;
+                        break;
+                }
+            }
+            catch (Exception e)
+            {
+                Util.Log("DB " + type + " " + key + " fail " + e.Message, true);
+                result.bSucces = false;
+            }
+            if (call != null)
+            {
+                call(result);
+            }
         }
 
+        /// <summary>
+        /// A loaded bundle is handed out again; otherwise it is made from the blob, or null.
+        /// </summary>
+        private AssetBundle GetBundle(string key)
+        {
+            AssetBundle ab;
+            if (BundleList.TryGetValue(key, out ab) && ab != null)
+            {
+                return ab;
+            }
+            byte[] bytes = Execute("SELECT value FROM datatable WHERE key = $key", key, null) as byte[];
+            if (bytes == null)
+            {
+                return null;
+            }
+            ab = AssetBundle.LoadFromMemory(bytes);
+            if (ab != null)
+            {
+                BundleList[key] = ab;
+            }
+            return ab;
+        }
+
+        /// <summary>
+        /// 卸载资源包和它的资源
+        /// </summary>
         public void RemoveBundle(string key)
         {
-            throw new NotImplementedException();
+            AssetBundle ab;
+            if (BundleList.TryGetValue(key, out ab))
+            {
+                BundleList.Remove(key);
+                if (ab != null)
+                {
+                    ab.Unload(true);
+                }
+            }
         }
 
+        /// <summary>
+        /// 只释放资源包的数据，已加载的资源保留
+        /// </summary>
         public void RemoveBundleData(string key)
         {
-            throw new NotImplementedException();
+            AssetBundle ab;
+            if (BundleList.TryGetValue(key, out ab))
+            {
+                BundleList.Remove(key);
+                if (ab != null)
+                {
+                    ab.Unload(false);
+                }
+            }
         }
 
+        /// <summary>
+        /// 从StreamingAssets拷贝数据库，打开后继续启动
+        /// </summary>
         public IEnumerator LoadFormWWWForAndroid()
         {
-            throw new NotImplementedException();
+            string strSrc = Application.streamingAssetsPath + "/DataFile.db";
+            bool bCopy = false;
+            try
+            {
+                Close();
+                Directory.CreateDirectory(Application.persistentDataPath);
+                File.Copy(strSrc, DBPath, true);
+                bCopy = true;
+            }
+            catch (Exception e)
+            {
+                Util.Log("DB copy fail " + e.Message, true, false, "<color=#ffffff>");
+            }
+            yield return null;
+            if (!bCopy)
+            {
+                gamemager.LocalBox.OPenMsg("DB Copy is error \nPlease restart game.", MsgType.None);
+                Logmager.AddDataToList("boot", "dbcopyfail", "boot");
+                yield break;
+            }
+            Logmager.AddDataToList("boot", "dbcopyok", "boot");
+            SetDBCtr(DBCtrlType.Type_Open, DBPath, null, delegate (DBCtrData dbdata)
+            {
+                if (!dbdata.bSucces)
+                {
+                    gamemager.LocalBox.OPenMsg("DB Order is error \nPlease restart game.", MsgType.None);
+                    Logmager.AddDataToList("boot", "dbopenfail", "boot");
+                    return;
+                }
+                Logmager.AddDataToList("boot", "dbopenok", "boot");
+                gamemager.SetVersionNum();
+                UpdateMager.RefreshProcess(35, 100);
+                gamemager.StartBaseLua();
+            });
         }
 
+        /// <summary>
+        /// 保存版本表：as JSON text under "versionid".
+        /// </summary>
         public void SaveVerSion(Hashtable hash)
         {
-            throw new NotImplementedException();
+            SetDBCtr(DBCtrlType.Type_Updata, "versionid", Encoding.UTF8.GetBytes(ToJSON(hash).ToString()));
+        }
+
+        private static JSONNode ToJSON(Hashtable hash)
+        {
+            JSONClass node = new JSONClass();
+            foreach (DictionaryEntry item in hash)
+            {
+                Hashtable child = item.Value as Hashtable;
+                node.Add(Convert.ToString(item.Key), child != null ? ToJSON(child) : new JSONData(Convert.ToString(item.Value)));
+            }
+            return node;
+        }
+
+        void OnDestroy()
+        {
+            Close();
         }
     }
 }

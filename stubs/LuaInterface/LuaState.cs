@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace LuaInterface
 {
@@ -36,6 +37,7 @@ namespace LuaInterface
         public LuaState()
         {
             lua = new NLua.Lua();
+            lua.DoString("package.path = ''");
             states[lua.State.Handle] = this;
         }
 
@@ -55,9 +57,21 @@ namespace LuaInterface
             return KeraLua.Lua.FromIntPtr(L);
         }
 
+        /// <summary>Lua's print writes to the engine's log, as tolua's does.</summary>
         public void Start()
         {
-            lua.DoString("package.path = ''");
+            KeraLua.LuaFunction print = (IntPtr ptr) =>
+            {
+                KeraLua.Lua l = L(ptr);
+                StringBuilder str = new StringBuilder();
+                for (int i = 1; i <= l.GetTop(); i++)
+                    str.Append(i > 1 ? "\t" : string.Empty).Append(l.ToString(i, true));
+                UnityEngine.Debug.Log(str.ToString());
+                return 0;
+            };
+            keep.Add(print);
+            lua.State.PushCFunction(print);
+            lua.State.SetGlobal("print");
         }
 
         public void AddSearchPath(string fullPath)
@@ -114,16 +128,38 @@ namespace LuaInterface
             }
         }
 
+        /// <summary>The value at a dotted name, or null when a part of it is missing.</summary>
+        object GetPath(string name)
+        {
+            KeraLua.Lua l = lua.State;
+            int top = l.GetTop();
+            string[] parts = name.Split('.');
+            l.GetGlobal(parts[0]);
+            for (int i = 1; i < parts.Length; i++)
+            {
+                if (!l.IsTable(-1))
+                {
+                    l.SetTop(top);
+                    return null;
+                }
+                l.GetField(-1, parts[i]);
+                l.Remove(-2);
+            }
+            object obj = lua.Pop();
+            l.SetTop(top);
+            return obj;
+        }
+
         public LuaFunction GetFunction(string name)
         {
-            NLua.LuaFunction f = lua.GetObjectFromPath(name) as NLua.LuaFunction;
+            NLua.LuaFunction f = GetPath(name) as NLua.LuaFunction;
             return f == null ? null : new LuaFunction(this, f);
         }
 
         /// <summary>Null when the global does not exist or is no table.</summary>
         public LuaTable GetTable(string name)
         {
-            NLua.LuaTable t = lua.GetObjectFromPath(name) as NLua.LuaTable;
+            NLua.LuaTable t = GetPath(name) as NLua.LuaTable;
             return t == null ? null : new LuaTable(this, t);
         }
 

@@ -110,9 +110,7 @@ namespace UnityEngine
                 obj = new TextAsset { m_Bytes = data };
             else if (type == typeof(GameObject))
             {
-                GameObject go = new GameObject(name);
-                Scene.Roots.Remove(go);
-                obj = go;
+                obj = Host.NewPrefab(name);
             }
             else if (type == typeof(Texture2D) || type == typeof(Texture))
                 obj = new Texture2D(0, 0);

@@ -46,6 +46,15 @@ namespace UnityEngine
             Screen.height = nHeight;
         }
 
+        /// <summary>A GameObject outside the scene, as a prefab asset is; build it, then register it.</summary>
+        public static GameObject NewPrefab(string strName)
+        {
+            GameObject go = new GameObject(strName);
+            Scene.Roots.Remove(go);
+            go.m_Asset = true;
+            return go;
+        }
+
         public static void RegisterResource(string strPath, Object obj)
         {
             Resources.Entries[strPath] = obj;

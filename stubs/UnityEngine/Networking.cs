@@ -13,6 +13,7 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         static HttpClient client = new HttpClient();
+        System.Threading.CancellationTokenSource cancel = new System.Threading.CancellationTokenSource();
         public string url;
         public string error;
         public DownloadHandler downloadHandler = new DownloadHandler();
@@ -35,7 +36,7 @@ namespace UnityEngine.Networking
             {
                 try
                 {
-                    HttpResponseMessage res = await client.GetAsync(url);
+                    HttpResponseMessage res = await client.GetAsync(url, cancel.Token);
                     if (!res.IsSuccessStatusCode)
                         error = "HTTP/1.1 " + (int)res.StatusCode + " " + res.ReasonPhrase;
                     else
@@ -49,7 +50,11 @@ namespace UnityEngine.Networking
             return new WebRequestOperation { request = this };
         }
 
-        public void Dispose() { }
+        /// <summary>Aborts the download if it is still running.</summary>
+        public void Dispose()
+        {
+            cancel.Cancel();
+        }
     }
 
     public class WebRequestOperation : AsyncOperation

@@ -110,6 +110,8 @@ namespace UnityEngine
     {
         [NonSerialized] internal List<Component> m_Components = new List<Component>();
         [NonSerialized] internal bool m_Active = true;
+        // A prefab or bundle asset: outside the scene, never awake or updated itself.
+        [NonSerialized] internal bool m_Asset;
         public string tag = "Untagged";
         public int layer;
 
@@ -146,7 +148,7 @@ namespace UnityEngine
                 if (!m_Active || m_Destroyed)
                     return false;
                 Transform p = transform.m_Parent;
-                return p == null || p.gameObject.activeInHierarchy;
+                return p == null ? !m_Asset : p.gameObject.activeInHierarchy;
             }
         }
 
