@@ -1,9 +1,17 @@
-using System;
+using UnityEngine;
 
+/// <summary>
+/// 调试信息输出
+/// </summary>
 public static class TestInfoOut
 {
-    public static void SetOutInfo(string str, bool bValue)
+    public static void SetOutInfo(string strInfo, bool bError)
     {
-        throw new NotImplementedException();
+        if (bError)
+        {
+            Debug.LogError(strInfo);
+            return;
+        }
+        Debug.Log(strInfo);
     }
 }
