@@ -31,9 +31,12 @@ public static class MathScr
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// 格子键值：y * 512 + x, the key of CacheManager's entries.
+    /// </summary>
     public static int CoverArrayPosToPos(int nMaxX, int nMaxY, int nX, int nY)
     {
-        throw new NotImplementedException();
+        return nY * 512 + nX;
     }
 
     public static void GetMapArrayPos(Vector3 vPos, Vector3 vOrignal, out int nX, out int nY)

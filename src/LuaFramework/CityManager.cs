@@ -6,6 +6,8 @@ namespace LuaFramework
 {
     public class CityManager : Base
     {
+        private Hashtable BuildHash;
+
         public bool IsCreateCity
         {
             get { throw new NotImplementedException(); }
@@ -68,12 +70,12 @@ namespace LuaFramework
 
         public Hashtable GetBuildHash()
         {
-            throw new NotImplementedException();
+            return BuildHash;
         }
 
         public void SetBuildHash(Hashtable hash)
         {
-            throw new NotImplementedException();
+            BuildHash = hash;
         }
     }
 }
