@@ -63,9 +63,25 @@ namespace LuaFramework
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// 建筑等级：the highest level of the buildings of that type in the building table, or 0.
+        /// </summary>
         public int GetBuildLV(int nType)
         {
-            throw new NotImplementedException();
+            int nLV = 0;
+            if (BuildHash == null)
+            {
+                return nLV;
+            }
+            foreach (DictionaryEntry item in BuildHash)
+            {
+                Hashtable build = item.Value as Hashtable;
+                if (build != null && Convert.ToInt32(build["type"]) == nType)
+                {
+                    nLV = Math.Max(nLV, Convert.ToInt32(build["level"]));
+                }
+            }
+            return nLV;
         }
 
         public Hashtable GetBuildHash()
