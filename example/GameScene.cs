@@ -38,6 +38,7 @@ public static class GameScene
         Tagged(Node(canvas, "GuiCamera", typeof(Camera)), "GuiCamera");
         Transform build = Node(Node(Node(canvas, "WorldMap").transform, "Map").transform, "Build").transform;
         Node(build, "March");
+        Node(Node(canvas, "CityMap").transform, "Map");
         Transform canvas1 = Node(root.transform, "Canvas1").transform;
         Transform ip = Node(canvas1, "ip").transform;
         Node(ip, "Text", typeof(Text));

@@ -270,8 +270,11 @@ namespace LuaInterface
             return obj;
         }
 
+        /// <summary>Whole doubles go in as Lua integers, so they print as LuaJIT's numbers do.</summary>
         internal object FromTolua(object obj)
         {
+            if (obj is double && Math.Floor((double)obj) == (double)obj && Math.Abs((double)obj) < 9.0e15)
+                return (long)(double)obj;
             if (obj is LuaTable)
                 return ((LuaTable)obj).table;
             if (obj is LuaFunction)

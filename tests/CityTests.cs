@@ -1,0 +1,144 @@
+using System;
+using LuaFramework;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class CityTests
+{
+    const string strLua = "panel_main = { Enable = function() bMain = true end } function MainOn() return bMain end" +
+        " function getMapBuildName(t) return 'build' .. t end function Main() end";
+
+    static CityManager City
+    {
+        get { return GameHost.Mager<CityManager>("CityManager"); }
+    }
+
+    static GameManager EnterCity()
+    {
+        GameManager gm = GameHost.Start(strLua);
+        string[] names = new string[32];
+        for (int i = 0; i < 32; i++)
+            names[i] = "cityground_" + i;
+        GameHost.Mager<DBManager>("DBManager").SetDBCtr(DBCtrlType.Type_Updata, "cityground", BootTests.Bundle(names));
+        gm.CreateCity();
+        Assert.False(City.IsCreateCity);
+        GameHost.Frames(40);
+        return gm;
+    }
+
+    [Fact]
+    public void EnteringTheCityLaysItsGroundAfterTheCover()
+    {
+        EnterCity();
+        Assert.True(City.IsCreateCity);
+        Transform map = GameObject.Find("GUIRoot/Canvas/CityMap/Map").transform;
+        Assert.Equal(32, map.childCount);
+        Image first = map.Find("cityground_0").GetComponent<Image>();
+        Assert.Equal("cityground_0", first.sprite.name);
+        Assert.Equal(new Vector3(-1792, 768, 0), first.transform.localPosition);
+        Assert.Equal(new Vector3(1792, -768, 0), map.Find("cityground_31").localPosition);
+        Assert.Equal(true, Util.CallGlobalMethod("MainOn")[0]);
+        City.ExitCity();
+        Assert.False(map.parent.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void BuildingLevelsAndNamesComeFromTheLuaBuildingTable()
+    {
+        GameHost.Start("_GameData = { building_info_kv = { [3] = { type = 10, level = 3 }, [4] = { type = 10, level = 6 }, [5] = { type = 2, level = 1 } } }" +
+            " function getMapBuildName(t) return 'build' .. t end function Main() GetTable('_GameData.building_info_kv') end");
+        Assert.Equal(6, City.GetBuildLV((int)SpecialBuild.FightTown));
+        Assert.Equal(1, City.GetBuildLV(2));
+        Assert.Equal(0, City.GetBuildLV(7));
+
+        Transform build = new GameObject("Build").transform;
+        build.SetParent(GameObject.Find("GUIRoot/Canvas/CityMap/Map").transform, false);
+        GameObject b5 = new GameObject("5");
+        b5.transform.SetParent(build, false);
+        GameObject name = new GameObject("name");
+        name.transform.SetParent(b5.transform, false);
+        name.AddComponent<Text>();
+        GameHost.Mager<GameManager>("GameManager").RefreshByLanguageChange();
+        Assert.Equal("build2", name.GetComponent<Text>().text);
+    }
+
+    [Fact]
+    public void CameraMovesReachTheirPositionAfterTheirTime()
+    {
+        GameManager gm = GameHost.Start();
+        Transform camera = gm.SceneCamera.transform;
+        camera.position = new Vector3(0, 0, -10);
+        City.SetAutoMove(new Vector3(100, 200, 5), 1f);
+        GameHost.Frames(30);
+        Assert.Equal(50f, camera.position.x, 0);
+        GameHost.Frames(31);
+        Assert.Equal(new Vector3(100, 200, -10), camera.position);
+
+        Transform build = new GameObject("Build").transform;
+        build.SetParent(GameObject.Find("GUIRoot/Canvas/CityMap/Map").transform, false);
+        GameObject b8 = new GameObject("8");
+        b8.transform.SetParent(build, false);
+        b8.transform.localPosition = new Vector3(-300, 40, 0);
+        City.MoveToBuild(8, 0.5f);
+        GameHost.Frames(31);
+        Assert.Equal(new Vector3(-300, 40, -10), camera.position);
+
+        bool bClicked = false;
+        b8.AddComponent<Button>().onClick.AddListener(() => bClicked = true);
+        City.GuideToClickBuild(b8, 0.2f);
+        Assert.False(bClicked);
+        GameHost.Frames(13);
+        Assert.True(bClicked);
+    }
+
+    [Fact]
+    public void SceneryAnimationsPauseResumeAndMirror()
+    {
+        GameHost.Start();
+        GameObject group = new GameObject("anima");
+        group.transform.SetParent(GameObject.Find("GUIRoot/Canvas/CityMap/Map").transform, false);
+        GameObject soldier = new GameObject("soldier");
+        soldier.transform.SetParent(group.transform, false);
+        Image image = soldier.AddComponent<Image>();
+        Animator anim = soldier.AddComponent<Animator>();
+        CommonAnima common = group.AddComponent<CommonAnima>();
+
+        common.nDir = 7;
+        GameHost.Frames(1);
+        Assert.True(anim.GetCurrentAnimatorStateInfo(0).IsName(MathScr.IdleAnimaArray[2]));
+        Assert.Equal(180f, soldier.transform.localEulerAngles.y);
+        common.nDir = 3;
+        GameHost.Frames(1);
+        Assert.True(anim.GetCurrentAnimatorStateInfo(0).IsName(MathScr.IdleAnimaArray[3]));
+        Assert.Equal(0f, soldier.transform.localEulerAngles.y);
+
+        City.StopAllAnima();
+        Assert.True(common.IsPause());
+        Assert.False(anim.enabled);
+        Assert.False(soldier.activeSelf);
+        City.StartAllAnima();
+        Assert.False(common.IsPause());
+        Assert.True(anim.enabled && soldier.activeSelf);
+        Assert.Equal(0f, image.color.a);
+        GameHost.Frames(13);
+        Assert.Equal(1f, image.color.a);
+    }
+
+    [Fact]
+    public void ResetGameClearsCityUserDataAndBuildings()
+    {
+        GameManager gm = EnterCity();
+        ((LuaInterface.LuaFunction)Util.CallGlobalMethod("load", "_GameData = { user_info = { id = 5 }, building_info_kv = { a = { type = 10, level = 2 } } }" +
+            " GetTable('_GameData.user_info') GetTable('_GameData.building_info_kv')")[0]).Call();
+        Assert.Equal(2, City.GetBuildLV(10));
+        gm.ResetGame();
+        GameHost.Frames(1);
+        Assert.False(City.IsCreateCity);
+        Assert.Null(GameObject.Find("GUIRoot/Canvas/CityMap"));
+        Assert.Equal(0, gm.GUIRoot.transform.Find("Canvas/CityMap/Map").childCount);
+        Assert.Null(gm.GetHash());
+        Assert.Equal(0, City.GetBuildLV(10));
+        Assert.False(gm.TopLayerTrans.gameObject.activeSelf);
+    }
+}
