@@ -69,7 +69,8 @@ namespace UnityEngine
     public class AssetBundle : Object
     {
         internal static List<AssetBundle> Loaded = new List<AssetBundle>();
-        Dictionary<string, byte[]> entries = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+        // Names are looked up without case, as Unity does; an asset keeps its entry's name.
+        Dictionary<string, KeyValuePair<string, byte[]>> entries = new Dictionary<string, KeyValuePair<string, byte[]>>(StringComparer.OrdinalIgnoreCase);
         Dictionary<string, Object> assets = new Dictionary<string, Object>();
 
         public static AssetBundle LoadFromMemory(byte[] binary)
@@ -84,7 +85,8 @@ namespace UnityEngine
                         MemoryStream ms = new MemoryStream();
                         using (Stream s = e.Open())
                             s.CopyTo(ms);
-                        ab.entries[Path.GetFileNameWithoutExtension(e.FullName)] = ms.ToArray();
+                        string strName = Path.GetFileNameWithoutExtension(e.FullName);
+                        ab.entries[strName] = new KeyValuePair<string, byte[]>(strName, ms.ToArray());
                     }
                 }
             }
@@ -99,9 +101,11 @@ namespace UnityEngine
 
         public Object LoadAsset(string name, Type type)
         {
-            byte[] data;
-            if (m_Destroyed || !entries.TryGetValue(name, out data))
+            KeyValuePair<string, byte[]> entry;
+            if (m_Destroyed || !entries.TryGetValue(name, out entry))
                 return null;
+            byte[] data = entry.Value;
+            name = entry.Key;
             string key = type.Name + ":" + name;
             Object obj;
             if (assets.TryGetValue(key, out obj) && obj != null)
