@@ -29,6 +29,53 @@ public static class GameScene
     }
 
     /// <summary>
+    /// The world map under Canvas: the piece template, the building template and the objects that
+    /// MapManager and MarchManager find.
+    /// </summary>
+    static void BuildWorld(Transform canvas)
+    {
+        Transform map = Node(Node(canvas, "WorldMap").transform, "Map").transform;
+        Node(Node(map, "LandName").transform, "name", typeof(TextMesh)).SetActive(false);
+        Transform build = Node(map, "Build").transform;
+        Node(build, "March");
+        Node(Node(build, "selpicobj").transform, "selpic", typeof(Image));
+        Transform build0 = Node(build, "Build0").transform;
+        Node(build0, "Build", typeof(Image));
+        Transform player = Node(Node(Node(build0, "info").transform, "worldinfo").transform, "player").transform;
+        foreach (string strName in new string[] { "name", "union", "lv" })
+        {
+            Node(player, strName, typeof(TextMesh));
+        }
+        Transform res = Node(player.parent, "res").transform;
+        Node(res, "level", typeof(TextMesh));
+        Node(res, "name", typeof(TextMesh));
+        Transform flag = Node(build0, "flag").transform;
+        Node(flag, "qi", typeof(Image));
+        Node(flag, "qigan", typeof(Image));
+        Transform textbg = Node(build0, "text_bg").transform;
+        foreach (string strName in new string[] { "player_bg", "res_bg", "npc_bg" })
+        {
+            Node(textbg, strName, typeof(Image));
+        }
+        Node(Node(build0, "hp", typeof(Image)).transform, "tiao", typeof(Image));
+        Node(build0, "status", typeof(Image));
+        Node(Node(build0, "captivestatus_bg", typeof(Image)).transform, "captivestatus_icon", typeof(Image));
+        build0.gameObject.SetActive(false);
+        Transform cover = Node(map, "SafetyCover").transform;
+        foreach (string strName in new string[] { "fire", "CoverObj", "Smoke" })
+        {
+            Node(cover, strName).SetActive(false);
+        }
+        Transform scene = Node(map, "SceneObj").transform;
+        Node(scene, "SceneObj", typeof(Image)).SetActive(false);
+        Node(scene, "GoverObj", typeof(Image));
+        Node(map, "board");
+        Transform code = Node(Node(map, "MapTrans").transform, "Code").transform;
+        Node(code, "Plane", typeof(MeshFilter));
+        code.gameObject.SetActive(false);
+    }
+
+    /// <summary>
     /// Builds the scene and registers the prefabs; returns the object that Main goes on.
     /// </summary>
     public static GameObject Build()
@@ -36,8 +83,7 @@ public static class GameScene
         GameObject root = Tagged(Node(null, "GUIRoot"), "GUIRoot");
         Transform canvas = Node(root.transform, "Canvas", typeof(Canvas), typeof(GraphicRaycaster)).transform;
         Tagged(Node(canvas, "GuiCamera", typeof(Camera)), "GuiCamera");
-        Transform build = Node(Node(Node(canvas, "WorldMap").transform, "Map").transform, "Build").transform;
-        Node(build, "March");
+        BuildWorld(canvas);
         Node(Node(canvas, "CityMap").transform, "Map");
         Transform canvas1 = Node(root.transform, "Canvas1").transform;
         Transform ip = Node(canvas1, "ip").transform;
@@ -55,6 +101,11 @@ public static class GameScene
         {
             Node(guicamera.transform, strName);
         }
+        Transform arow = Node(guicamera.transform, "Arow").transform;
+        Transform arowimage = Node(arow, "Image", typeof(Image), typeof(Button)).transform;
+        Node(Node(arowimage, "obj").transform, "Text", typeof(Text));
+        Node(arowimage, "Image", typeof(Image));
+        arow.gameObject.SetActive(false);
         Node(guicamera.transform, "BeAtk").SetActive(false);
         Node(guicamera.transform, "Trade").SetActive(false);
         Node(root.transform, "Canvas2");
@@ -71,6 +122,7 @@ public static class GameScene
         wait.AddComponent<WaitPanel>();
         Host.RegisterResource("WaitPanel", wait);
         Host.RegisterResource("ComingSoon", new Font { name = "ComingSoon" });
+        Host.RegisterResource("Move_City", Host.NewPrefab("Move_City"));
 
         return Tagged(Node(null, "Main"), "Main");
     }

@@ -18,16 +18,13 @@ public class BootTests
     /// <summary>A bundle as the game's data holds it: a zip archive of named entries.</summary>
     public static byte[] Bundle(params string[] names)
     {
-        MemoryStream ms = new MemoryStream();
-        using (ZipArchive zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
+        string[] pairs = new string[names.Length * 2];
+        for (int i = 0; i < names.Length; i++)
         {
-            foreach (string strName in names)
-            {
-                using (Stream s = zip.CreateEntry(strName).Open())
-                    s.Write(Encoding.UTF8.GetBytes(strName));
-            }
+            pairs[i * 2] = names[i];
+            pairs[i * 2 + 1] = names[i];
         }
-        return ms.ToArray();
+        return GameHost.Zip(pairs);
     }
 
     static LocalMsgBox Box()

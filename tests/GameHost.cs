@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.IO.Compression;
+using System.Text;
 using LuaFramework;
 using UnityEngine;
 using Xunit;
@@ -61,6 +63,26 @@ public static class GameHost
     {
         for (int i = 0; i < nCount; i++)
             Host.RunFrame(fDelta);
+    }
+
+    /// <summary>A zip archive of name, text pairs.</summary>
+    public static byte[] Zip(params string[] pairs)
+    {
+        MemoryStream ms = new MemoryStream();
+        using (ZipArchive zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
+        {
+            for (int i = 0; i < pairs.Length; i += 2)
+            {
+                using (Stream s = zip.CreateEntry(pairs[i]).Open())
+                    s.Write(Encoding.UTF8.GetBytes(pairs[i + 1]));
+            }
+        }
+        return ms.ToArray();
+    }
+
+    public static object[] Lua(string strChunk)
+    {
+        return ((LuaInterface.LuaFunction)Util.CallGlobalMethod("load", strChunk)[0]).Call();
     }
 
     public static bool Logged(string str)

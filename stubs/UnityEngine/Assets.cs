@@ -180,6 +180,17 @@ namespace UnityEngine
             get { return vertices.Length; }
         }
 
+        internal Mesh Copy()
+        {
+            Mesh copy = new Mesh();
+            copy.name = name;
+            copy.vertices = (Vector3[])vertices.Clone();
+            copy.triangles = (int[])triangles.Clone();
+            copy.uv = (Vector2[])uv.Clone();
+            copy.colors = (Color[])colors.Clone();
+            return copy;
+        }
+
         public void Clear()
         {
             vertices = new Vector3[0];
@@ -192,22 +203,35 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         Mesh m_Mesh;
+        [NonSerialized] bool m_Owned;
 
+        /// <summary>As in Unity, the first read gives this filter its own copy of the shared mesh.</summary>
         public Mesh mesh
         {
             get
             {
-                if (m_Mesh == null)
-                    m_Mesh = new Mesh();
+                if (!m_Owned)
+                {
+                    m_Mesh = m_Mesh == null ? new Mesh() : m_Mesh.Copy();
+                    m_Owned = true;
+                }
                 return m_Mesh;
             }
-            set { m_Mesh = value; }
+            set
+            {
+                m_Mesh = value;
+                m_Owned = true;
+            }
         }
 
         public Mesh sharedMesh
         {
-            get { return mesh; }
-            set { m_Mesh = value; }
+            get { return m_Mesh; }
+            set
+            {
+                m_Mesh = value;
+                m_Owned = false;
+            }
         }
     }
 
