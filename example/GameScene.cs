@@ -123,6 +123,12 @@ public static class GameScene
         Host.RegisterResource("WaitPanel", wait);
         Host.RegisterResource("ComingSoon", new Font { name = "ComingSoon" });
         Host.RegisterResource("Move_City", Host.NewPrefab("Move_City"));
+        GameObject line = Host.NewPrefab("WarLine");
+        line.AddComponent<Image>();
+        line.AddComponent<LineAnima>();
+        Host.RegisterResource("WarLine", line);
+        Host.RegisterResource("Knife", Host.NewPrefab("Knife"));
+        Host.RegisterResource("Smoke", Host.NewPrefab("Smoke"));
 
         return Tagged(Node(null, "Main"), "Main");
     }

@@ -23,6 +23,7 @@ namespace LuaFramework
         public long EndTime;
         public int nMarchType;
         public GameObject MarchObj;
+        public bool bFlag;      //本次刷新仍在
     }
 
     /// <summary>
@@ -54,29 +55,56 @@ namespace LuaFramework
 
         public bool IsMe(int nSx, int nSy, int nDx, int nDy)
         {
-            throw new NotImplementedException();
+            return nSrcX == nSx && nSrcY == nSy && nDestX == nDx && nDestY == nDy;
         }
 
         public void AddNewMarchiObj(WarMarchData data, long nCurTime)
         {
-            throw new NotImplementedException();
+            LineScr.AddMarch(data, nCurTime);
         }
 
+        /// <summary>
+        /// 生成行军对象：a march already on the line takes the new times; a new one gets an object
+        /// from the prefab under parent.
+        /// </summary>
         public void CreateNewMarchObj(Hashtable march, long nCurTime, Transform parent, GameObject prefab)
         {
-            throw new NotImplementedException();
+            int nBindID = Convert.ToInt32(march["march_id"]);
+            WarMarchData data = LineScr.GetMarchDataByBindid(nBindID);
+            if (data == null)
+            {
+                data = new WarMarchData();
+                data.nBindID = nBindID;
+                data.MarchObj = UnityEngine.Object.Instantiate(prefab);
+                data.MarchObj.name = "march_" + nBindID;
+                data.MarchObj.transform.SetParent(parent, false);
+                data.MarchObj.SetActive(true);
+            }
+            data.nSrcX = nSrcX;
+            data.nSrcY = nSrcY;
+            data.nDestX = nDestX;
+            data.nDestY = nDestY;
+            data.vSrcPos = vSrcPos;
+            data.vDestPos = vDestPos;
+            data.nOwnID = Convert.ToInt64(march["owner"]);
+            Hashtable alliance = march["alliance"] as Hashtable;
+            data.nAllianceID = alliance == null ? 0 : Convert.ToInt32(alliance["id"]);
+            data.StartTime = Convert.ToInt64(march["prog_start"]);
+            data.EndTime = Convert.ToInt64(march["prog_end"]);
+            data.nMarchType = Convert.ToInt32(march["march_type"]);
+            AddNewMarchiObj(data, nCurTime);
         }
     }
 
     /// <summary>
-    /// 战斗管理：the player's own marches in battle, taken from the march table by their march id.
+    /// 战斗管理：the player's own marches in battle, found on the march lines by their march id.
     /// </summary>
     public class WarManager : Base
     {
         private Dictionary<int, WarData> WarList = new Dictionary<int, WarData>();
 
         /// <summary>
-        /// The WarData of the player's own march with that id, or null when there is none.
+        /// The WarData of the player's own march with that id, or null when no line holds it.
         /// </summary>
         public WarData GetWarData(int nBindID)
         {
@@ -85,32 +113,17 @@ namespace LuaFramework
             {
                 return data;
             }
-            Hashtable hash = marchmager.GetMarchHash();
-            if (hash == null)
+            foreach (LineAnima line in gamemager.LineRoot.GetComponentsInChildren<LineAnima>(true))
             {
-                return null;
-            }
-            foreach (DictionaryEntry item in hash)
-            {
-                Hashtable march = (Hashtable)item.Value;
-                if (Convert.ToInt32(march["march_id"]) != nBindID || !gamemager.IsMe(Convert.ToInt64(march["owner"])))
+                WarMarchData march = line.GetMarchDataByBindid(nBindID);
+                if (march != null && gamemager.IsMe(march.nOwnID))
                 {
-                    continue;
+                    data = new WarData();
+                    data.CurData = march;
+                    data.bBattle = true;
+                    WarList.Add(nBindID, data);
+                    return data;
                 }
-                data = new WarData();
-                data.CurData = new WarMarchData();
-                data.CurData.nBindID = nBindID;
-                data.CurData.nOwnID = Convert.ToInt64(march["owner"]);
-                data.CurData.nSrcX = Convert.ToInt32(march["src_x"]);
-                data.CurData.nSrcY = Convert.ToInt32(march["src_y"]);
-                data.CurData.nDestX = Convert.ToInt32(march["dst_x"]);
-                data.CurData.nDestY = Convert.ToInt32(march["dst_y"]);
-                data.CurData.StartTime = Convert.ToInt64(march["prog_start"]);
-                data.CurData.EndTime = Convert.ToInt64(march["prog_end"]);
-                data.CurData.nMarchType = Convert.ToInt32(march["march_type"]);
-                data.bBattle = true;
-                WarList.Add(nBindID, data);
-                return data;
             }
             return null;
         }
