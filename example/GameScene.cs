@@ -76,6 +76,77 @@ public static class GameScene
     }
 
     /// <summary>
+    /// The novice guide's GuideRoot: its cover, message, portrait, frame and finger.
+    /// </summary>
+    static void BuildGuide(Transform guicamera)
+    {
+        GameObject guide = Tagged(Node(guicamera, "GuideRoot"), "GuideRoot");
+        Transform cover = Node(guide.transform, "GuideCover", typeof(Image), typeof(BoxCollider), typeof(Button)).transform;
+        Transform bg = Node(Node(cover, "Msg").transform, "bg").transform;
+        Node(Node(bg, "name").transform, "Text", typeof(Text));
+        Node(bg, "ChatText", typeof(Text), typeof(TypeWriteText));
+        Node(cover, "player1", typeof(Image)).transform.localPosition = new Vector3(-250, -400, 0);
+        Node(cover, "kuang", typeof(Image), typeof(Button));
+        Node(cover, "Finger", typeof(Image));
+        cover.gameObject.SetActive(false);
+        guide.AddComponent<NoviceGuideCtr>();
+    }
+
+    /// <summary>
+    /// The city-attack tutorial's prefab, with the objects CityAtkCtr finds and its fields hold,
+    /// and the prefabs it loads.
+    /// </summary>
+    static void BuildCityAtk()
+    {
+        GameObject atk = Host.NewPrefab("CityAtk");
+        Node(atk.transform, "tanke_effect");
+        Node(atk.transform, "AnimaCover", typeof(Image));
+        Transform msg = Node(atk.transform, "Msg", typeof(Image), typeof(Button)).transform;
+        Node(Node(msg, "bg").transform, "ChatText", typeof(Text), typeof(TypeWriteText));
+        Node(msg, "player1", typeof(Image)).transform.localPosition = new Vector3(-250, -400, 0);
+        Transform anima = Node(atk.transform, "anima").transform;
+        Node(anima, "Move", typeof(Animator), typeof(MoveAnima)).SetActive(false);
+        Node(anima, "Stand_own", typeof(Animator), typeof(Atkstandanima)).SetActive(false);
+        foreach (string strPath in new string[] { "begin", "end", "Myown", "soilderpath", "soilderendpath" })
+        {
+            Transform path = Node(atk.transform, strPath).transform;
+            for (int i = 0; i < 4; i++)
+            {
+                float fX = strPath == "begin" ? 1200f : (strPath == "soilderpath" ? 800f : 450f);
+                Node(path, i.ToString()).transform.localPosition = new Vector3(fX + i * 10, -480f - i * 20, 0);
+            }
+        }
+        CityAtkCtr ctr = atk.AddComponent<CityAtkCtr>();
+        Func<string, GameObject> part = (string strName) =>
+        {
+            GameObject obj = Node(atk.transform, strName);
+            obj.SetActive(false);
+            return obj;
+        };
+        ctr.Wall = part("Wall");
+        ctr.Wall1 = part("Wall1");
+        ctr.Wall2 = part("Wall2");
+        ctr.Corpse_one = part("Corpse_one");
+        ctr.Corpse_two = part("Corpse_two");
+        ctr.Attack = part("Attack");
+        ctr.Fire = part("Fire");
+        ctr.Bow = part("Bow");
+        ctr.Break = part("Break");
+        ctr.Break1 = part("Break1");
+        ctr.blood1 = part("blood1");
+        ctr.Catapult_3 = part("Catapult_3");
+        ctr.Boom1 = part("Boom1");
+        ctr.Boom2 = part("Boom2");
+        ctr.MY_Catapult1 = part("MY_Catapult1");
+        ctr.MY_Catapult2 = part("MY_Catapult2");
+        Host.RegisterResource("CityAtk", atk);
+        foreach (string strName in new string[] { "Soldier_square", "Bow", "attack a city", "Catapult_phalanx", "Catapult", "Broken_catapult" })
+        {
+            Host.RegisterResource(strName, Host.NewPrefab(strName));
+        }
+    }
+
+    /// <summary>
     /// Builds the scene and registers the prefabs; returns the object that Main goes on.
     /// </summary>
     public static GameObject Build()
@@ -84,7 +155,11 @@ public static class GameScene
         Transform canvas = Node(root.transform, "Canvas", typeof(Canvas), typeof(GraphicRaycaster)).transform;
         Tagged(Node(canvas, "GuiCamera", typeof(Camera)), "GuiCamera");
         BuildWorld(canvas);
-        Node(Node(canvas, "CityMap").transform, "Map");
+        Transform citymap = Node(Node(canvas, "CityMap").transform, "Map").transform;
+        Transform anima = Node(citymap, "Anima").transform;
+        Node(anima, "other");
+        Node(anima, "solider_an");
+        Tagged(Node(root.transform, "PopupsWindow", typeof(FingerTouch)), "PopupsWindow");
         Transform canvas1 = Node(root.transform, "Canvas1").transform;
         Transform ip = Node(canvas1, "ip").transform;
         Node(ip, "Text", typeof(Text));
@@ -97,10 +172,11 @@ public static class GameScene
         Node(loading, "Text", typeof(Text));
         Node(loading, "loginbtn", typeof(Image), typeof(Button));
         Node(loading, "process", typeof(Slider));
-        foreach (string strName in new string[] { "MainRoot", "OtherRoot", "BottomRoot", "LoginRoot", "GuideRoot" })
+        foreach (string strName in new string[] { "MainRoot", "OtherRoot", "BottomRoot", "LoginRoot" })
         {
             Node(guicamera.transform, strName);
         }
+        BuildGuide(guicamera.transform);
         Transform arow = Node(guicamera.transform, "Arow").transform;
         Transform arowimage = Node(arow, "Image", typeof(Image), typeof(Button)).transform;
         Node(Node(arowimage, "obj").transform, "Text", typeof(Text));
@@ -128,6 +204,7 @@ public static class GameScene
         line.AddComponent<LineAnima>();
         Host.RegisterResource("WarLine", line);
         Host.RegisterResource("Knife", Host.NewPrefab("Knife"));
+        BuildCityAtk();
         Host.RegisterResource("Smoke", Host.NewPrefab("Smoke"));
 
         return Tagged(Node(null, "Main"), "Main");

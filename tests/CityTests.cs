@@ -33,7 +33,8 @@ public class CityTests
         EnterCity();
         Assert.True(City.IsCreateCity);
         Transform map = GameObject.Find("GUIRoot/Canvas/CityMap/Map").transform;
-        Assert.Equal(32, map.childCount);
+        Assert.NotNull(map.Find("cityground_31"));
+        Assert.Null(map.Find("cityground_32"));
         Image first = map.Find("cityground_0").GetComponent<Image>();
         Assert.Equal("cityground_0", first.sprite.name);
         Assert.Equal(new Vector3(-1792, 768, 0), first.transform.localPosition);
@@ -136,7 +137,7 @@ public class CityTests
         GameHost.Frames(1);
         Assert.False(City.IsCreateCity);
         Assert.Null(GameObject.Find("GUIRoot/Canvas/CityMap"));
-        Assert.Equal(0, gm.GUIRoot.transform.Find("Canvas/CityMap/Map").childCount);
+        Assert.Null(gm.GUIRoot.transform.Find("Canvas/CityMap/Map/cityground_0"));
         Assert.Null(gm.GetHash());
         Assert.Equal(0, City.GetBuildLV(10));
         Assert.False(gm.TopLayerTrans.gameObject.activeSelf);

@@ -357,14 +357,5 @@ namespace UnityEngine
             Vector3 vPos = transform.position;
             return new Vector3(vPos.x + (vScreen.x - fCenterX) * fUnit, vPos.y + (vScreen.y - fCenterY) * fUnit, vPos.z + vScreen.z);
         }
-
-        public Vector3 WorldToScreenPoint(Vector3 vWorld)
-        {
-            float fPixW = rect.width * Screen.width, fPixH = rect.height * Screen.height;
-            float fCenterX = rect.x * Screen.width + fPixW / 2, fCenterY = rect.y * Screen.height + fPixH / 2;
-            float fUnit = 2 * orthographicSize / fPixH;
-            Vector3 vPos = transform.position;
-            return new Vector3(fCenterX + (vWorld.x - vPos.x) / fUnit, fCenterY + (vWorld.y - vPos.y) / fUnit, vWorld.z - vPos.z);
-        }
     }
 }
