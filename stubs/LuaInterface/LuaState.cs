@@ -111,11 +111,6 @@ namespace LuaInterface
             return Convert(Run(() => lua.DoString(chunk, chunkName)));
         }
 
-        public object[] Require(string fileName)
-        {
-            return Convert(Run(() => lua.DoString("return require('" + fileName.Replace("'", "\\'") + "')")));
-        }
-
         internal static object[] Run(Func<object[]> call)
         {
             try
@@ -161,12 +156,6 @@ namespace LuaInterface
         {
             NLua.LuaTable t = GetPath(name) as NLua.LuaTable;
             return t == null ? null : new LuaTable(this, t);
-        }
-
-        public object this[string name]
-        {
-            get { return ToTolua(lua[name]); }
-            set { lua[name] = value; }
         }
 
         /// <summary>A null name registers the functions that follow as globals.</summary>
@@ -345,12 +334,6 @@ namespace LuaInterface
             this.table = table;
         }
 
-        public object this[string key]
-        {
-            get { return state.ToTolua(table[key]); }
-            set { table[key] = state.FromTolua(value); }
-        }
-
         public LuaDictTable ToDictTable()
         {
             List<DictionaryEntry> list = new List<DictionaryEntry>();
@@ -373,11 +356,6 @@ namespace LuaInterface
         internal LuaDictTable(List<DictionaryEntry> entries)
         {
             this.entries = entries;
-        }
-
-        public int Count
-        {
-            get { return entries.Count; }
         }
 
         public IEnumerator<DictionaryEntry> GetEnumerator()

@@ -22,20 +22,9 @@ namespace UnityEngine
         }
     }
 
-    public class Texture : Object
-    {
-        public int width;
-        public int height;
-    }
+    public class Texture : Object { }
 
-    public class Texture2D : Texture
-    {
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
-    }
+    public class Texture2D : Texture { }
 
     public class Sprite : Object
     {
@@ -45,8 +34,6 @@ namespace UnityEngine
     public class Material : Object
     {
         public Texture mainTexture;
-        public Vector2 mainTextureOffset;
-        public Color color = Color.white;
     }
 
     public class Font : Object { }
@@ -117,9 +104,9 @@ namespace UnityEngine
                 obj = Host.NewPrefab(name);
             }
             else if (type == typeof(Texture2D) || type == typeof(Texture))
-                obj = new Texture2D(0, 0);
+                obj = new Texture2D();
             else if (type == typeof(Sprite))
-                obj = new Sprite { texture = new Texture2D(0, 0) };
+                obj = new Sprite { texture = new Texture2D() };
             else
                 obj = (Object)Activator.CreateInstance(type);
             obj.name = name;
@@ -146,11 +133,6 @@ namespace UnityEngine
             foreach (string name in entries.Keys)
                 list.Add(LoadAsset<T>(name));
             return list.ToArray();
-        }
-
-        public string[] GetAllAssetNames()
-        {
-            return new List<string>(entries.Keys).ToArray();
         }
 
         /// <summary>Releases the data; with unloadAllLoadedObjects the assets made from it too.</summary>
@@ -223,26 +205,7 @@ namespace UnityEngine
                 m_Owned = true;
             }
         }
-
-        public Mesh sharedMesh
-        {
-            get { return m_Mesh; }
-            set
-            {
-                m_Mesh = value;
-                m_Owned = false;
-            }
-        }
     }
-
-    public class Renderer : Component
-    {
-        public bool enabled = true;
-        public Material material = new Material();
-        public int sortingOrder;
-    }
-
-    public class MeshRenderer : Renderer { }
 
     public enum TextAnchor
     {
@@ -261,9 +224,6 @@ namespace UnityEngine
     {
         public string text = string.Empty;
         public Color color = Color.white;
-        public TextAnchor anchor;
-        public Font font;
-        public int fontSize;
     }
 
     public class Collider : Component
@@ -271,16 +231,10 @@ namespace UnityEngine
         public bool enabled = true;
     }
 
-    public class BoxCollider : Collider
-    {
-        public Vector3 size = Vector3.one;
-        public Vector3 center;
-    }
+    public class BoxCollider : Collider { }
 
     public class Animator : Behaviour
     {
-        public RuntimeAnimatorController runtimeAnimatorController;
-        public float speed = 1f;
         string strState = string.Empty;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -291,16 +245,6 @@ namespace UnityEngine
         public void Play(string stateName)
         {
             strState = stateName;
-        }
-
-        public void Play(string stateName, int layer, float normalizedTime)
-        {
-            strState = stateName;
-        }
-
-        public void SetTrigger(string name)
-        {
-            strState = name;
         }
     }
 
@@ -324,29 +268,16 @@ namespace UnityEngine
         public AudioClip clip;
         public bool loop;
         public bool mute;
-        public float volume = 1f;
         public bool isPlaying { get; private set; }
 
         public void Play() { isPlaying = clip != null; }
         public void Stop() { isPlaying = false; }
-        public void PlayOneShot(AudioClip c) { }
     }
 
     public class Camera : Behaviour
     {
         public float orthographicSize = 640f;
-        public bool orthographic = true;
         public Rect rect = new Rect(0, 0, 1, 1);
-        public float depth;
-
-        public static Camera main
-        {
-            get
-            {
-                GameObject go = GameObject.FindWithTag("MainCamera");
-                return go == null ? null : go.GetComponent<Camera>();
-            }
-        }
 
         /// <summary>Screen pixels through the viewport, the orthographic size and the position.</summary>
         public Vector3 ScreenToWorldPoint(Vector3 vScreen)

@@ -12,23 +12,19 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
-        public static float timeScale = 1f;
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0;
+            time = deltaTime = unscaledTime = realtimeSinceStartup = 0;
             frameCount = 0;
-            timeScale = 1f;
         }
 
         internal static void Advance(float fDelta)
         {
             frameCount++;
-            unscaledDeltaTime = fDelta;
-            deltaTime = fDelta * timeScale;
+            deltaTime = fDelta;
             time += deltaTime;
             unscaledTime += fDelta;
             realtimeSinceStartup += fDelta;
@@ -44,14 +40,6 @@ namespace UnityEngine
         Unknown = 42,
     }
 
-    public enum RuntimePlatform
-    {
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-    }
-
     public static class Application
     {
         internal static bool m_Quit;
@@ -61,8 +49,6 @@ namespace UnityEngine
         public static int targetFrameRate = -1;
         public static bool runInBackground;
         public static SystemLanguage systemLanguage = SystemLanguage.English;
-        public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
-        public static bool isEditor = false;
 
         public static void Quit()
         {
@@ -102,7 +88,6 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { Set(key, value.ToString()); }
-        public static void SetFloat(string key, float value) { Set(key, value.ToString("R", System.Globalization.CultureInfo.InvariantCulture)); }
         public static void SetString(string key, string value) { Set(key, value ?? string.Empty); }
 
         public static int GetInt(string key, int defaultValue = 0)
@@ -110,13 +95,6 @@ namespace UnityEngine
             string s;
             int n;
             return values.TryGetValue(key, out s) && int.TryParse(s, out n) ? n : defaultValue;
-        }
-
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            string s;
-            float f;
-            return values.TryGetValue(key, out s) && float.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f) ? f : defaultValue;
         }
 
         public static string GetString(string key, string defaultValue = "")
@@ -130,12 +108,6 @@ namespace UnityEngine
         public static void DeleteKey(string key)
         {
             values.Remove(key);
-            Save();
-        }
-
-        public static void DeleteAll()
-        {
-            values.Clear();
             Save();
         }
     }
@@ -183,13 +155,11 @@ namespace UnityEngine
     {
         internal static HashSet<KeyCode> m_KeysDown = new HashSet<KeyCode>();
         internal static bool[] m_MouseDown = new bool[3];
-        internal static bool[] m_MouseHeld = new bool[3];
         public static Vector3 mousePosition;
 
         internal static void Reset()
         {
             EndFrame();
-            m_MouseHeld = new bool[3];
             mousePosition = Vector3.zero;
         }
 
@@ -201,8 +171,6 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) { return m_KeysDown.Contains(key); }
         public static bool GetMouseButtonDown(int button) { return m_MouseDown[button]; }
-        public static bool GetMouseButton(int button) { return m_MouseHeld[button] || m_MouseDown[button]; }
-        public static int touchCount { get { return 0; } }
     }
 
     public static class Debug
@@ -216,7 +184,6 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { Write(string.Empty, message); }
-        public static void LogWarning(object message) { Write("Warning: ", message); }
         public static void LogError(object message) { Write("Error: ", message); }
         public static void LogException(Exception e) { Write("Exception: ", e); }
     }
@@ -231,7 +198,6 @@ namespace UnityEngine
     public static class SleepTimeout
     {
         public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 
     public enum DeviceType

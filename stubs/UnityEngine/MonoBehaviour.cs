@@ -101,8 +101,6 @@ namespace UnityEngine
         [NonSerialized] internal bool m_Awoken;
         [NonSerialized] internal bool m_Started;
 
-        public bool useGUILayout = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             return StartCoroutine(routine, null);
@@ -193,11 +191,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName)
         {
             Scene.Invokes.RemoveAll(e => e.Owner == (object)this && e.Method == methodName);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 
@@ -400,7 +393,6 @@ namespace UnityEngine
             GameObject dst = new GameObject(src.name);
             dst.m_Active = src.m_Active;
             dst.tag = src.tag;
-            dst.layer = src.layer;
             map[src] = dst;
             Transform st = src.transform, dt = dst.transform;
             map[st] = dt;
@@ -433,8 +425,10 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
+#pragma warning disable SYSLIB0050
                     if (f.IsNotSerialized || f.IsInitOnly)
                         continue;
+#pragma warning restore SYSLIB0050
                     // Engine components keep all their state; game scripts their serialized fields.
                     if (t.Assembly != engine && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)
                         continue;

@@ -10,12 +10,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public class SerializeField : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Class)]
-    public class RequireComponent : Attribute
-    {
-        public RequireComponent(Type t) { }
-    }
-
     public class Object
     {
         [NonSerialized] internal bool m_Destroyed;
@@ -97,11 +91,6 @@ namespace UnityEngine
             Scene.PendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            Scene.DoDestroy(obj);
-        }
-
         // Scenes are never unloaded here, so every object already lives on.
         public static void DontDestroyOnLoad(Object target) { }
     }
@@ -113,7 +102,6 @@ namespace UnityEngine
         // A prefab or bundle asset: outside the scene, never awake or updated itself.
         [NonSerialized] internal bool m_Asset;
         public string tag = "Untagged";
-        public int layer;
 
         public GameObject() : this("New Game Object") { }
 
@@ -160,11 +148,6 @@ namespace UnityEngine
             m_Active = value;
             if (!bWas && activeInHierarchy)
                 Scene.AwakeTree(this);
-        }
-
-        public bool CompareTag(string strTag)
-        {
-            return tag == strTag;
         }
 
         public T AddComponent<T>() where T : Component
@@ -359,11 +342,6 @@ namespace UnityEngine
             set { SetParent(value); }
         }
 
-        public Transform root
-        {
-            get { return m_Parent == null ? this : m_Parent.root; }
-        }
-
         public int childCount
         {
             get { return m_Children.Count; }
@@ -385,12 +363,6 @@ namespace UnityEngine
         {
             get { return m_LocalEuler; }
             set { m_LocalEuler = value; }
-        }
-
-        public Vector3 eulerAngles
-        {
-            get { return m_Parent == null ? m_LocalEuler : m_Parent.eulerAngles + m_LocalEuler; }
-            set { m_LocalEuler = m_Parent == null ? value : value - m_Parent.eulerAngles; }
         }
 
         public Vector3 lossyScale
@@ -482,16 +454,6 @@ namespace UnityEngine
             return Find(path);
         }
 
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.m_Parent)
-            {
-                if (t == p)
-                    return true;
-            }
-            return false;
-        }
-
         List<Transform> Siblings
         {
             get { return m_Parent != null ? m_Parent.m_Children : null; }
@@ -533,11 +495,5 @@ namespace UnityEngine
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100, 100);
-
-        public Vector2 anchoredPosition
-        {
-            get { return new Vector2(m_LocalPosition.x, m_LocalPosition.y); }
-            set { m_LocalPosition = new Vector3(value.x, value.y, m_LocalPosition.z); }
-        }
     }
 }

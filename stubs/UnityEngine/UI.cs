@@ -45,7 +45,6 @@ namespace UnityEngine.UI
     {
         public Color color = Color.white;
         public bool raycastTarget = true;
-        public Material material;
 
         public RectTransform rectTransform
         {
@@ -56,31 +55,17 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public string text = string.Empty;
-        public Font font;
-        public int fontSize = 14;
         public TextAnchor alignment;
     }
 
     public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
         public Sprite sprite;
-        public Sprite overrideSprite;
-        public Type type;
         public float fillAmount = 1f;
-
-        public void SetNativeSize() { }
-    }
-
-    public class RawImage : Graphic
-    {
-        public Texture texture;
     }
 
     public class Selectable : MonoBehaviour
     {
-        public bool interactable = true;
         public Graphic targetGraphic;
     }
 
@@ -125,7 +110,6 @@ namespace UnityEngine.UI
         public class OnChangeEvent : UnityEvent<string> { }
 
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public OnChangeEvent onEndEdit = new OnChangeEvent();
         string m_Text = string.Empty;
 
         public string text
@@ -145,7 +129,6 @@ namespace UnityEngine.UI
     public class Canvas : Behaviour
     {
         public Camera worldCamera;
-        public int sortingOrder;
     }
 
     public class GraphicRaycaster : Behaviour { }
