@@ -10,7 +10,10 @@ public class GuideTests
         " noviceguide = { callluafun = function(n, v) rec('lua:' .. n .. (v ~= nil and (':' .. tostring(v)) or '')) end, ActGuide = function() rec('act') end," +
         " AutoSpicalBtncCallBack = function() rec('auto') end, removeinputfiled = function() rec('removeinput') end, removeslider = function() rec('removeslider') end }" +
         " audio = { playsound = function() end, clearsound = function() end } function GetStringbyID(id) return 'text ' .. id end" +
-        " function tallk_effects() rec('effects') end function Main() end";
+        " function tallk_effects() rec('effects') end function Main() end" +
+        " noviceguide.BreakGuide = function() rec('break') end noviceguide.exitguide = function() rec('exit') end" +
+        " noviceguide.checkuibytime = function() rec('checkui') end panel_main = { startguidebtnanima = function() bIdle = true end }" +
+        " function Idle() return bIdle end";
 
     static string Calls()
     {
@@ -134,6 +137,48 @@ public class GuideTests
         Assert.Equal(nIndex, build.transform.GetSiblingIndex());
         Assert.Equal(new Vector3(120, 40, 0), build.transform.localPosition);
         Assert.False(cover.Find("kuang").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void BuildStepWaitAndExitLeadBackToFreePlay()
+    {
+        GameManager gm;
+        NoviceGuideCtr guide = Start(out gm);
+        Transform cover = gm.GuideRoot.Find("GuideCover");
+        Transform build = new GameObject("Build").transform;
+        build.SetParent(gm.GUIRoot.transform.Find("Canvas/CityMap/Map"), false);
+        GameObject b5 = new GameObject("5");
+        b5.transform.SetParent(build, false);
+        b5.transform.localPosition = new Vector3(300, -200, 0);
+        bool bClicked = false;
+        b5.AddComponent<Button>().onClick.AddListener(() => bClicked = true);
+
+        // No text: the camera goes straight to building 5, then the frame's click clicks it.
+        guide.AddBuildGuideData(1, 5, "0", "ren1", "", 0f, 1f);
+        GameHost.Frames(91);
+        Assert.Equal(new Vector3(300, -200, 0), gm.SceneCamera.transform.position);
+        guide.ShowBuild(b5);
+        Assert.True(cover.Find("kuang").gameObject.activeSelf);
+        cover.GetComponent<Button>().onClick.Invoke();
+        Assert.False(cover.Find("kuang").gameObject.activeSelf);
+        GameHost.Frames(13);
+        Assert.True(bClicked);
+
+        // A step waited on too long breaks the guide.
+        guide.SetWaitTime(2f);
+        GameHost.Frames(121);
+        Assert.False(cover.gameObject.activeSelf);
+        Assert.Equal("break", Calls());
+
+        // After leaving the guide, an idle player in the city is prompted and checkui runs.
+        gm.SetCurGameState((int)GameState.City);
+        guide.exitguide();
+        guide.SetIsTimeToGuide(true);
+        GameHost.Frames(61 * 5);
+        Assert.Equal("break exit checkui", Calls());
+        Assert.Null(Util.CallGlobalMethod("Idle")[0]);
+        GameHost.Frames(61 * 6);
+        Assert.Equal(true, Util.CallGlobalMethod("Idle")[0]);
     }
 
     [Fact]

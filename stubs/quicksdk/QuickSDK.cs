@@ -3,7 +3,7 @@
 // Answers reach the listener on a later frame, never inside the call that caused them; pay answers
 // unpaid unless a test's own call says otherwise.
 using System;
-using System.Collections.Generic;
+using System.Collections;
 using System.Reflection;
 using UnityEngine;
 
@@ -55,19 +55,19 @@ namespace quicksdk
         public abstract void onShareSuccess();
         public abstract void onShareCancel();
         public abstract void onShareFiled(ErrorMsg errMsg);
-
-        void Update()
-        {
-            QuickSDK.getInstance().Deliver(this);
-        }
     }
 
     public class QuickSDK
     {
         static QuickSDK instance;
         QuickSDKListener listener;
-        List<KeyValuePair<int, Action<QuickSDKListener>>> pending = new List<KeyValuePair<int, Action<QuickSDKListener>>>();
+        AnswerRunner runner;
         bool bPaid;
+
+        /// <summary>Carries the answers to the next frame; a new scene drops the ones not given.</summary>
+        class AnswerRunner : MonoBehaviour
+        {
+        }
 
         public static QuickSDK getInstance()
         {
@@ -89,20 +89,16 @@ namespace quicksdk
 
         void Answer(Action<QuickSDKListener> call)
         {
-            pending.Add(new KeyValuePair<int, Action<QuickSDKListener>>(Time.frameCount, call));
+            if (runner == null)
+                runner = new GameObject("QuickSDK").AddComponent<AnswerRunner>();
+            runner.StartCoroutine(AnswerLater(call));
         }
 
-        internal void Deliver(QuickSDKListener from)
+        IEnumerator AnswerLater(Action<QuickSDKListener> call)
         {
-            if (from != listener)
-                return;
-            foreach (KeyValuePair<int, Action<QuickSDKListener>> kv in pending.ToArray())
-            {
-                if (kv.Key >= Time.frameCount)
-                    continue;
-                pending.Remove(kv);
-                kv.Value(listener);
-            }
+            yield return null;
+            if (listener != null)
+                call(listener);
         }
 
         public void init()
