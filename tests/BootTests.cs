@@ -121,6 +121,17 @@ public class BootTests
         Sprite bg = again.LoadAsset<Sprite>("bg");
         db.RemoveBundle("pics");
         Assert.True(bg == null);
+
+        db.SetDBCtr(DBCtrlType.Type_Updata, "tex", Bundle("tex"));
+        Material material = new Material();
+        bool bLoaded = false;
+        ImageManger images = GameHost.Mager<ImageManger>("ImageManager");
+        images.LoadTexture("tex", material, () => bLoaded = true);
+        Assert.True(bLoaded);
+        Texture texture = material.mainTexture;
+        Assert.Equal("tex", texture.name);
+        images.ClearAllUiPic();
+        Assert.True(texture == null);
     }
 
     [Fact]
@@ -157,7 +168,8 @@ public class BootTests
                 while (true)
                 {
                     HttpListenerContext ctx = server.GetContext();
-                    byte[] body = Encoding.UTF8.GetBytes("content of " + ctx.Request.Url.AbsolutePath);
+                    string strPath = ctx.Request.Url.AbsolutePath;
+                    byte[] body = Encoding.UTF8.GetBytes(strPath == "/files.txt" ? "Extra.lua\n" : "content of " + strPath);
                     ctx.Response.StatusCode = ctx.Request.Url.AbsolutePath.StartsWith("/missing") ? 404 : 200;
                     ctx.Response.OutputStream.Write(body);
                     ctx.Response.Close();
@@ -195,6 +207,19 @@ public class BootTests
             box.transform.Find("blue_retry").GetComponent<Button>().onClick.Invoke();
             Assert.Equal(true, Util.CallGlobalMethod("State")[1]);
             Assert.False(box.gameObject.activeSelf);
+
+            // The Lua server mode takes the files that files.txt lists, then goes on with the boot.
+            GameManager gm = GameHost.Mager<GameManager>("GameManager");
+            gm.strLocalIP = "127.0.0.1:" + nPort;
+            int nInit = Host.LogLines.FindAll(l => l.StartsWith("boot: startinitgame")).Count;
+            gm.StartCoroutine(GameHost.Mager<UpdateManager>("UpdateManager").GetLuaDataFormSeverByBuildModel());
+            for (int i = 0; i < 500 && Host.LogLines.FindAll(l => l.StartsWith("boot: startinitgame")).Count == nInit; i++)
+            {
+                Thread.Sleep(5);
+                GameHost.Frames(1);
+            }
+            Assert.Equal("content of /Extra.lua", File.ReadAllText(Path.Combine(Application.dataPath, "Lua", "Extra.lua")));
+            Assert.Equal(nInit + 1, Host.LogLines.FindAll(l => l.StartsWith("boot: startinitgame")).Count);
         }
         finally
         {
