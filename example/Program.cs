@@ -23,7 +23,17 @@ public static class Program
         Host.SetPaths(Path.GetDirectoryName(strLua.TrimEnd('/')), Path.GetFullPath("Assets/StreamingAssets"), strPersistent);
         Host.SetScreen(720, 1280);
         GameScene.Build().AddComponent<LuaFramework.Main>();
-        Host.Run(fSeconds);
+        // 60 frames a second, paced to the clock.
+        System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+        for (int nFrame = 1; nFrame <= (int)(fSeconds * 60) && !Host.bQuit; nFrame++)
+        {
+            Host.RunFrame(1f / 60);
+            int nWait = (int)(nFrame * 1000 / 60 - watch.ElapsedMilliseconds);
+            if (nWait > 0)
+            {
+                System.Threading.Thread.Sleep(nWait);
+            }
+        }
         Console.WriteLine(Host.bQuit ? "The game quit." : "Ran " + fSeconds + " s.");
         return 0;
     }

@@ -119,14 +119,6 @@ namespace UnityEngine
 
         static bool bQuitSent;
 
-        /// <summary>Runs frames of fDelta until fSeconds have passed or the game quits.</summary>
-        public static void Run(float fSeconds, float fDelta = 1f / 60)
-        {
-            float fEnd = Time.time + fSeconds - fDelta / 2;
-            while (Time.time < fEnd && !bQuit)
-                RunFrame(fDelta);
-        }
-
         public static void SendFocus(bool bFocus)
         {
             Broadcast("OnApplicationFocus", bFocus);
