@@ -77,6 +77,11 @@ namespace LuaFramework
             }
         }
 
+        private byte[] GetBlob(string key)
+        {
+            return Execute("SELECT value FROM datatable WHERE key = $key", key, null) as byte[];
+        }
+
         public void SetDBCtr(DBCtrlType type, string key, byte[] data = null, Action<DBCtrData> call = null, Action<AssetBundle> abcall = null, bool bAB = false)
         {
             DBCtrData result = new DBCtrData();
@@ -96,7 +101,7 @@ namespace LuaFramework
                             }
                             return;
                         }
-                        result.ByteData = Execute("SELECT value FROM datatable WHERE key = $key", key, null) as byte[];
+                        result.ByteData = GetBlob(key);
                         result.bSucces = result.ByteData != null;
                         break;
                     case DBCtrlType.Type_Updata:
@@ -130,7 +135,7 @@ namespace LuaFramework
             {
                 return ab;
             }
-            byte[] bytes = Execute("SELECT value FROM datatable WHERE key = $key", key, null) as byte[];
+            byte[] bytes = GetBlob(key);
             if (bytes == null)
             {
                 return null;
@@ -148,15 +153,7 @@ namespace LuaFramework
         /// </summary>
         public void RemoveBundle(string key)
         {
-            AssetBundle ab;
-            if (BundleList.TryGetValue(key, out ab))
-            {
-                BundleList.Remove(key);
-                if (ab != null)
-                {
-                    ab.Unload(true);
-                }
-            }
+            Release(key, true);
         }
 
         /// <summary>
@@ -164,13 +161,18 @@ namespace LuaFramework
         /// </summary>
         public void RemoveBundleData(string key)
         {
+            Release(key, false);
+        }
+
+        private void Release(string key, bool bAssets)
+        {
             AssetBundle ab;
             if (BundleList.TryGetValue(key, out ab))
             {
                 BundleList.Remove(key);
                 if (ab != null)
                 {
-                    ab.Unload(false);
+                    ab.Unload(bAssets);
                 }
             }
         }

@@ -240,11 +240,7 @@ namespace LuaInterface
 
         internal void Push(object obj)
         {
-            if (obj is LuaTable)
-                obj = ((LuaTable)obj).table;
-            else if (obj is LuaFunction)
-                obj = ((LuaFunction)obj).func;
-            lua.Push(obj);
+            lua.Push(FromTolua(obj));
         }
 
         /// <summary>NLua's values as tolua gives them: numbers as double, its tables and functions wrapped.</summary>
