@@ -54,28 +54,38 @@ namespace LuaFramework
             StartCoroutine(DownLoadFiles(hash));
         }
 
+        private bool bDownLoadOK;
+
+        /// <summary>
+        /// 下载一个文件到strPath；bDownLoadOK tells whether it came.
+        /// </summary>
+        private IEnumerator DownLoad(string strUrl, string strPath)
+        {
+            bDownLoadOK = false;
+            CurRequest = UnityWebRequest.Get(strUrl);
+            yield return CurRequest.SendWebRequest();
+            if (CurRequest == null || CurRequest.error != null)
+            {
+                Util.Log("Download " + strUrl + " fail, " + (CurRequest == null ? "closed" : CurRequest.error), true, false, "<color=#ffffff>");
+                yield break;
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(strPath));
+            File.WriteAllBytes(strPath, CurRequest.downloadHandler.data);
+            bDownLoadOK = true;
+        }
+
         private IEnumerator DownLoadFiles(Hashtable hash)
         {
             int nIndex = 0;
             foreach (DictionaryEntry item in hash)
             {
-                string strFile = Convert.ToString(item.Key);
-                CurRequest = UnityWebRequest.Get(Convert.ToString(item.Value));
-                yield return CurRequest.SendWebRequest();
-                if (CurRequest == null)
+                yield return DownLoad(Convert.ToString(item.Value), Path.Combine(Application.persistentDataPath, Convert.ToString(item.Key)));
+                if (!bDownLoadOK)
                 {
-                    yield break;
-                }
-                if (CurRequest.error != null)
-                {
-                    Util.Log("Update " + strFile + " fail, " + CurRequest.error, true, false, "<color=#ffffff>");
                     CloseGateWaySocket();
                     gamemager.LocalBox.OPenMsg("Update is fail \nPlease check the network.", MsgType.Type_UpdateFail);
                     yield break;
                 }
-                string strPath = Path.Combine(Application.persistentDataPath, strFile);
-                Directory.CreateDirectory(Path.GetDirectoryName(strPath));
-                File.WriteAllBytes(strPath, CurRequest.downloadHandler.data);
                 nIndex++;
                 RefreshProcess(40 + 40 * nIndex / hash.Count, 100);
             }
@@ -90,33 +100,23 @@ namespace LuaFramework
         public IEnumerator GetLuaDataFormSeverByBuildModel()
         {
             string strUrl = "http://" + gamemager.strLocalIP + "/";
-            CurRequest = UnityWebRequest.Get(strUrl + "files.txt");
-            yield return CurRequest.SendWebRequest();
-            string[] files = null;
-            if (CurRequest != null && CurRequest.error == null)
+            string strLua = Application.dataPath + "/Lua/";
+            yield return DownLoad(strUrl + "files.txt", strLua + "files.txt");
+            string[] files = bDownLoadOK ? File.ReadAllLines(strLua + "files.txt") : new string[0];
+            for (int i = 0; i < files.Length && bDownLoadOK; i++)
             {
-                files = System.Text.Encoding.UTF8.GetString(CurRequest.downloadHandler.data).Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            }
-            for (int i = 0; files != null && i < files.Length; i++)
-            {
-                CurRequest = UnityWebRequest.Get(strUrl + files[i]);
-                yield return CurRequest.SendWebRequest();
-                if (CurRequest == null || CurRequest.error != null)
+                if (files[i] != string.Empty)
                 {
-                    files = null;
-                    break;
+                    yield return DownLoad(strUrl + files[i], strLua + files[i]);
                 }
-                string strPath = Application.dataPath + "/Lua/" + files[i];
-                Directory.CreateDirectory(Path.GetDirectoryName(strPath));
-                File.WriteAllBytes(strPath, CurRequest.downloadHandler.data);
             }
             CloseGateWaySocket();
-            if (files == null)
+            if (!bDownLoadOK)
             {
                 gamemager.LocalBox.OPenMsg("Connect is fail \nPlease check the network.", MsgType.Type_ConnectFail);
                 yield break;
             }
-            UpdateMager.RefreshProcess(81, 100);
+            RefreshProcess(81, 100);
             gamemager.InitEnd();
         }
     }
