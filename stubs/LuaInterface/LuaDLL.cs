@@ -65,10 +65,21 @@ namespace LuaInterface
             KeraLua.Lua l = L(luaState);
             if (!l.IsStringOrNumber(index))
                 return null;
+            return Encoding.UTF8.GetString(RawBytes(l, index));
+        }
+
+        /// <summary>A string's or number's bytes, read from a copy so the value itself stays.</summary>
+        internal static byte[] RawBytes(KeraLua.Lua l, int index)
+        {
             l.PushCopy(index);
-            string str = Encoding.UTF8.GetString(l.ToBuffer(-1, false));
+            byte[] data = l.ToBuffer(-1, false);
             l.Pop(1);
-            return str;
+            return data;
+        }
+
+        internal static LuaException ArgError(KeraLua.Lua l, int stackPos, string strType)
+        {
+            return new LuaException(string.Format("bad argument #{0} ({1} expected, got {2})", stackPos, strType, l.TypeName(stackPos)));
         }
 
         public static LuaTypes lua_type(IntPtr luaState, int index)
@@ -95,7 +106,7 @@ namespace LuaInterface
         {
             KeraLua.Lua l = L(luaState);
             if (!l.IsNumber(stackPos))
-                throw new LuaException(string.Format("bad argument #{0} (number expected, got {1})", stackPos, l.TypeName(stackPos)));
+                throw ArgError(l, stackPos, "number");
             return l.ToNumber(stackPos);
         }
 
@@ -117,12 +128,8 @@ namespace LuaInterface
 
         public static string CheckString(IntPtr L, int stackPos)
         {
-            KeraLua.Lua l = LuaState.L(L);
-            if (l.IsNil(stackPos))
-                return null;
-            if (!l.IsStringOrNumber(stackPos))
-                throw new LuaException(string.Format("bad argument #{0} (string expected, got {1})", stackPos, l.TypeName(stackPos)));
-            return LuaDLL.lua_tostring(L, stackPos);
+            byte[] data = CheckByteBuffer(L, stackPos);
+            return data == null ? null : Encoding.UTF8.GetString(data);
         }
 
         /// <summary>A Lua string's raw bytes.</summary>
@@ -132,11 +139,8 @@ namespace LuaInterface
             if (l.IsNil(stackPos))
                 return null;
             if (!l.IsStringOrNumber(stackPos))
-                throw new LuaException(string.Format("bad argument #{0} (string expected, got {1})", stackPos, l.TypeName(stackPos)));
-            l.PushCopy(stackPos);
-            byte[] data = l.ToBuffer(-1, false);
-            l.Pop(1);
-            return data;
+                throw LuaDLL.ArgError(l, stackPos, "string");
+            return LuaDLL.RawBytes(l, stackPos);
         }
 
         public static LuaTable CheckLuaTable(IntPtr L, int stackPos)
@@ -145,7 +149,7 @@ namespace LuaInterface
             if (l.IsNil(stackPos))
                 return null;
             if (!l.IsTable(stackPos))
-                throw new LuaException(string.Format("bad argument #{0} (table expected, got {1})", stackPos, l.TypeName(stackPos)));
+                throw LuaDLL.ArgError(l, stackPos, "table");
             return (LuaTable)LuaState.Get(L).ToObject(l, stackPos);
         }
 
@@ -153,7 +157,7 @@ namespace LuaInterface
         {
             KeraLua.Lua l = LuaState.L(L);
             if (!l.IsNumber(stackPos))
-                throw new LuaException(string.Format("bad argument #{0} (long expected, got {1})", stackPos, l.TypeName(stackPos)));
+                throw LuaDLL.ArgError(l, stackPos, "long");
             return l.IsInteger(stackPos) ? l.ToInteger(stackPos) : (long)l.ToNumber(stackPos);
         }
 

@@ -228,7 +228,7 @@ namespace LuaInterface
             KeraLua.Lua l = lua.State;
             if (l.IsString(stackPos) || l.IsNil(stackPos))
                 return LuaDLL.lua_tostring(l.Handle, stackPos);
-            error = string.Format("bad argument #{0} (expected string, got {1})", stackPos, l.TypeName(stackPos));
+            error = LuaDLL.ArgError(l, stackPos, "string").Message;
             return null;
         }
 
