@@ -89,9 +89,11 @@ public class GameManagerTests
         gm.SetContry("cn");
         Assert.False(gm.bNewPlayer);
         gm.SetLocalData("acc", "pw", "1001", "12", "3", "quick");
+        Assert.Equal("acc", gm.GetUserAccount());
 
         gm = GameHost.Start(strLua, "", strPersistent);
         Assert.False(gm.bNewPlayer);
+        Assert.Equal("acc", gm.GetUserAccount());
         Assert.Equal(12, gm.GetServerID());
         Assert.Equal(3, gm.GetRegionID());
         Assert.Equal("cn", gm.GetContry());
@@ -114,14 +116,16 @@ public class GameManagerTests
         Assert.False(gm.IsAllianceMember(0));
         Assert.False(gm.IsMe(8L));
 
+        // Times in milliseconds: set at frame 4 (66.67 ms), read at frame 152 (2533.33 ms).
+        GameHost.Frames(1);
         gm.SetSystemTime(1000000, 0);
-        GameHost.Frames(120);
-        Assert.Equal(1002000L, gm.GetCurServerTime());
+        GameHost.Frames(148);
+        Assert.Equal(1002467L, gm.GetCurServerTime());
         long nServer, nLocal;
         gm.GetStartTime(out nServer, out nLocal);
         Assert.Equal(1000000L, nServer);
-        Assert.Equal(0L, nLocal);
-        Assert.Equal(2000L, gm.GetCurTime());
+        Assert.Equal(66L, nLocal);
+        Assert.Equal(2533L, gm.GetCurTime());
     }
 
     [Fact]

@@ -35,8 +35,8 @@ public class LuaBridgeTests
         GameHost.Start();
         Assert.Equal(1577934245000.0, Lua("return ConverToUTC('2020-01-02-03-04-05')")[0]);
         Assert.Equal("2020/01/02 03:04:05", Lua("return GetUTCTime(1577934245)")[0]);
-        GameHost.Frames(120);
-        Assert.Equal(2000.0, Lua("return GetTime()")[0]);
+        GameHost.Frames(149);
+        Assert.Equal(2533.0, Lua("return GetTime()")[0]);
         Assert.Equal("english", Lua("return get_system_language()")[0]);
         Assert.Equal(TextAnchor.MiddleCenter, Lua("return SetTextAnchor(4)")[0]);
     }

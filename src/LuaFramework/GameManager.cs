@@ -807,13 +807,13 @@ namespace LuaFramework
 
         public long GetCurTime()
         {
-            return (long)Time.unscaledTime * 1000;
+            return (long)(Time.unscaledTime * 1000);
         }
 
         public void SetSystemTime(long time1, long time2)
         {
             this.SystemTime = time1;
-            this.GameTime = (long)Time.unscaledTime * 1000;
+            this.GameTime = (long)(Time.unscaledTime * 1000);
         }
 
         public void GetStartTime(out long SeverTime, out long LocalTime)
@@ -824,7 +824,7 @@ namespace LuaFramework
 
         public long GetCurServerTime()
         {
-            long nowTime = (long)Time.unscaledTime * 1000;
+            long nowTime = (long)(Time.unscaledTime * 1000);
             long GameStartTime = nowTime - GameTime;
             return this.SystemTime + GameStartTime;
         }
@@ -1229,7 +1229,7 @@ namespace LuaFramework
 
         public string GetUserAccount()
         {
-            return this.strAccount;
+            return this.strAccountArray[0];
         }
 
         private void CheckDB()
