@@ -89,7 +89,31 @@ public static class GameScene
         Node(cover, "kuang", typeof(Image), typeof(Button));
         Node(cover, "Finger", typeof(Image));
         cover.gameObject.SetActive(false);
-        guide.AddComponent<NoviceGuideCtr>();
+        guide.AddComponent<NoviceGuideCtr>().btn = Node(guide.transform, "skip", typeof(Image), typeof(Button)).GetComponent<Button>();
+    }
+
+    /// <summary>
+    /// The city under Canvas: the building slots, each named by its position, and the scenery
+    /// animation groups that CityManager pauses and resumes.
+    /// </summary>
+    static void BuildCity(Transform canvas)
+    {
+        Transform citymap = Node(Node(canvas, "CityMap").transform, "Map").transform;
+        Transform build = Node(citymap, "Build").transform;
+        int[] posArray = new int[] { 101, 102, 103 };
+        for (int i = 0; i < posArray.Length; i++)
+        {
+            Transform slot = Node(build, posArray[i].ToString(), typeof(Image), typeof(Button)).transform;
+            slot.localPosition = new Vector3(-400 + i * 400, 300 - i * 300, 0);
+            Node(slot, "name", typeof(Text));
+        }
+        Transform anima = Node(citymap, "Anima").transform;
+        foreach (string strName in new string[] { "other", "solider_an" })
+        {
+            GameObject group = Node(Node(anima, strName).transform, "CommonAnima");
+            Node(group.transform, "anima", typeof(Animator), typeof(Image));
+            group.AddComponent<CommonAnima>();
+        }
     }
 
     /// <summary>
@@ -155,10 +179,7 @@ public static class GameScene
         Transform canvas = Node(root.transform, "Canvas", typeof(Canvas), typeof(GraphicRaycaster)).transform;
         Tagged(Node(canvas, "GuiCamera", typeof(Camera)), "GuiCamera");
         BuildWorld(canvas);
-        Transform citymap = Node(Node(canvas, "CityMap").transform, "Map").transform;
-        Transform anima = Node(citymap, "Anima").transform;
-        Node(anima, "other");
-        Node(anima, "solider_an");
+        BuildCity(canvas);
         Tagged(Node(root.transform, "PopupsWindow", typeof(FingerTouch)), "PopupsWindow");
         Transform canvas1 = Node(root.transform, "Canvas1").transform;
         Transform ip = Node(canvas1, "ip").transform;

@@ -47,21 +47,15 @@ public class CityTests
     [Fact]
     public void BuildingLevelsAndNamesComeFromTheLuaBuildingTable()
     {
-        GameHost.Start("_GameData = { building_info_kv = { [3] = { type = 10, level = 3 }, [4] = { type = 10, level = 6 }, [5] = { type = 2, level = 1 } } }" +
+        GameHost.Start("_GameData = { building_info_kv = { [101] = { type = 10, level = 3 }, [102] = { type = 10, level = 6 }, [103] = { type = 2, level = 1 } } }" +
             " function getMapBuildName(t) return 'build' .. t end function Main() GetTable('_GameData.building_info_kv') end");
         Assert.Equal(6, City.GetBuildLV((int)SpecialBuild.FightTown));
         Assert.Equal(1, City.GetBuildLV(2));
         Assert.Equal(0, City.GetBuildLV(7));
 
-        Transform build = new GameObject("Build").transform;
-        build.SetParent(GameObject.Find("GUIRoot/Canvas/CityMap/Map").transform, false);
-        GameObject b5 = new GameObject("5");
-        b5.transform.SetParent(build, false);
-        GameObject name = new GameObject("name");
-        name.transform.SetParent(b5.transform, false);
-        name.AddComponent<Text>();
         GameHost.Mager<GameManager>("GameManager").RefreshByLanguageChange();
-        Assert.Equal("build2", name.GetComponent<Text>().text);
+        Assert.Equal("build2", GameObject.Find("GUIRoot/Canvas/CityMap/Map/Build/103/name").GetComponent<Text>().text);
+        Assert.Equal("build10", GameObject.Find("GUIRoot/Canvas/CityMap/Map/Build/101/name").GetComponent<Text>().text);
     }
 
     [Fact]
@@ -76,18 +70,14 @@ public class CityTests
         GameHost.Frames(31);
         Assert.Equal(new Vector3(100, 200, -10), camera.position);
 
-        Transform build = new GameObject("Build").transform;
-        build.SetParent(GameObject.Find("GUIRoot/Canvas/CityMap/Map").transform, false);
-        GameObject b8 = new GameObject("8");
-        b8.transform.SetParent(build, false);
-        b8.transform.localPosition = new Vector3(-300, 40, 0);
-        City.MoveToBuild(8, 0.5f);
+        GameObject b101 = GameObject.Find("GUIRoot/Canvas/CityMap/Map/Build/101");
+        City.MoveToBuild(101, 0.5f);
         GameHost.Frames(31);
-        Assert.Equal(new Vector3(-300, 40, -10), camera.position);
+        Assert.Equal(new Vector3(-400, 300, -10), camera.position);
 
         bool bClicked = false;
-        b8.AddComponent<Button>().onClick.AddListener(() => bClicked = true);
-        City.GuideToClickBuild(b8, 0.2f);
+        b101.GetComponent<Button>().onClick.AddListener(() => bClicked = true);
+        City.GuideToClickBuild(b101, 0.2f);
         Assert.False(bClicked);
         GameHost.Frames(13);
         Assert.True(bClicked);
@@ -96,14 +86,11 @@ public class CityTests
     [Fact]
     public void SceneryAnimationsPauseResumeAndMirror()
     {
-        GameHost.Start();
-        GameObject group = new GameObject("anima");
-        group.transform.SetParent(GameObject.Find("GUIRoot/Canvas/CityMap/Map").transform, false);
-        GameObject soldier = new GameObject("soldier");
-        soldier.transform.SetParent(group.transform, false);
-        Image image = soldier.AddComponent<Image>();
-        Animator anim = soldier.AddComponent<Animator>();
-        CommonAnima common = group.AddComponent<CommonAnima>();
+        GameManager gm = GameHost.Start();
+        CommonAnima common = GameObject.Find("GUIRoot/Canvas/CityMap/Map/Anima/solider_an/CommonAnima").GetComponent<CommonAnima>();
+        GameObject soldier = common.transform.Find("anima").gameObject;
+        Image image = soldier.GetComponent<Image>();
+        Animator anim = soldier.GetComponent<Animator>();
 
         common.nDir = 7;
         GameHost.Frames(1);
@@ -114,11 +101,12 @@ public class CityTests
         Assert.True(anim.GetCurrentAnimatorStateInfo(0).IsName(MathScr.IdleAnimaArray[3]));
         Assert.Equal(0f, soldier.transform.localEulerAngles.y);
 
-        City.StopAllAnima();
+        // Leaving the city's canvas pauses the scenery; coming back resumes it with a fade-in.
+        gm.SetWorldActive(false, true, true, true);
         Assert.True(common.IsPause());
         Assert.False(anim.enabled);
         Assert.False(soldier.activeSelf);
-        City.StartAllAnima();
+        gm.SetWorldActive(true, true, true, true);
         Assert.False(common.IsPause());
         Assert.True(anim.enabled && soldier.activeSelf);
         Assert.Equal(0f, image.color.a);

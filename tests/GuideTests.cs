@@ -145,19 +145,15 @@ public class GuideTests
         GameManager gm;
         NoviceGuideCtr guide = Start(out gm);
         Transform cover = gm.GuideRoot.Find("GuideCover");
-        Transform build = new GameObject("Build").transform;
-        build.SetParent(gm.GUIRoot.transform.Find("Canvas/CityMap/Map"), false);
-        GameObject b5 = new GameObject("5");
-        b5.transform.SetParent(build, false);
-        b5.transform.localPosition = new Vector3(300, -200, 0);
+        GameObject b103 = gm.GUIRoot.transform.Find("Canvas/CityMap/Map/Build/103").gameObject;
         bool bClicked = false;
-        b5.AddComponent<Button>().onClick.AddListener(() => bClicked = true);
+        b103.GetComponent<Button>().onClick.AddListener(() => bClicked = true);
 
-        // No text: the camera goes straight to building 5, then the frame's click clicks it.
-        guide.AddBuildGuideData(1, 5, "0", "ren1", "", 0f, 1f);
+        // No text: the camera goes straight to building 103, then the frame's click clicks it.
+        guide.AddBuildGuideData(1, 103, "0", "ren1", "", 0f, 1f);
         GameHost.Frames(91);
-        Assert.Equal(new Vector3(300, -200, 0), gm.SceneCamera.transform.position);
-        guide.ShowBuild(b5);
+        Assert.Equal(new Vector3(400, -300, 0), gm.SceneCamera.transform.position);
+        guide.ShowBuild(b103);
         Assert.True(cover.Find("kuang").gameObject.activeSelf);
         cover.GetComponent<Button>().onClick.Invoke();
         Assert.False(cover.Find("kuang").gameObject.activeSelf);
@@ -170,9 +166,9 @@ public class GuideTests
         Assert.False(cover.gameObject.activeSelf);
         Assert.Equal("break", Calls());
 
-        // After leaving the guide, an idle player in the city is prompted and checkui runs.
+        // After the skip button leaves the guide, an idle player in the city is prompted and checkui runs.
         gm.SetCurGameState((int)GameState.City);
-        guide.exitguide();
+        gm.GuideRoot.Find("skip").GetComponent<Button>().onClick.Invoke();
         guide.SetIsTimeToGuide(true);
         GameHost.Frames(61 * 5);
         Assert.Equal("break exit checkui", Calls());
