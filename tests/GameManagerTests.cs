@@ -233,11 +233,6 @@ public class GameManagerTests
         GameManager gm = GameHost.Start(strLua);
         Button btn = gm.LocalBox.transform.Find("blue_retry").GetComponent<Button>();
         Text text = gm.LocalBox.transform.Find("blue_retry/Text").GetComponent<Text>();
-        gm.LocalBox.OPenMsg("restart", MsgType.Type_ReStart);
-        Assert.Equal("ReStart", text.text);
-        btn.onClick.Invoke();
-        Assert.True(gm.LocalBox.gameObject.activeSelf);
-        Assert.False(Host.bQuit);
         gm.LocalBox.OPenMsg("retry", MsgType.Type_UpdateFail);
         btn.onClick.Invoke();
         Assert.Equal(true, Util.CallGlobalMethod("Retry")[0]);
@@ -247,6 +242,7 @@ public class GameManagerTests
         Assert.False(gm.LocalBox.gameObject.activeSelf);
         gm.LocalBox.OPenMsg("version", MsgType.Type_VerSionFail);
         Assert.Equal("Quit", text.text);
+        Assert.False(Host.bQuit);
         btn.onClick.Invoke();
         Assert.True(Host.bQuit);
 

@@ -3,6 +3,7 @@ using System.Reflection;
 using LuaFramework;
 using quicksdk;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class SdkTests
@@ -99,27 +100,26 @@ public class SdkTests
     }
 
     [Fact]
-    public void ParseUrlAnswersByTimeoutOrByTheJavaSide()
+    public void WithoutJavaTheGameFallsBackAtOnce()
     {
         SDKManager sdk = Start();
         string strResult;
-        Assert.True(sdk.ParseURL("http://localhost:8080/x", out strResult));
-        Assert.Equal("", strResult);
-        GameHost.Frames(60 * 19);
-        Assert.Null(Util.CallGlobalMethod("Result")[0]);
-        GameHost.Frames(61);
-        Assert.Equal("127.0.0.1", Util.CallGlobalMethod("Result")[0]);
-
-        sdk.ParseURL("localhost", out strResult);
-        sdk.SetIP("10.0.0.9");
-        Assert.Equal("10.0.0.9", Util.CallGlobalMethod("Result")[0]);
+        Assert.False(sdk.ParseURL("localhost", out strResult));
+        Assert.Equal("127.0.0.1", strResult);
+        Assert.False(sdk.ParseURL("http://localhost:8080/x", out strResult));
+        Assert.Equal("127.0.0.1", strResult);
+        Assert.Equal(new[] { "", "", "" }, new[] { sdk.GetLanguage(), sdk.GetClipBoard(), sdk.GetMemory() });
+        // No lookup waits on Java, so no answer comes later.
         GameHost.Frames(60 * 21);
-        Assert.Equal("10.0.0.9", Util.CallGlobalMethod("Result")[0]);
+        Assert.Null(Util.CallGlobalMethod("Result")[0]);
 
-        sdk.ParseURL("localhost", out strResult);
-        sdk.SetIP("error");
-        Assert.Equal("127.0.0.1", Util.CallGlobalMethod("Result")[0]);
-        Assert.Equal("127.0.0.1", NetManager.ParseUrlToIp("localhost"));
+        // The message box's ReStart cannot restart without Java: the game quits, the box stays.
+        LocalMsgBox box = GameHost.Mager<GameManager>("GameManager").LocalBox;
+        box.OPenMsg("restart", MsgType.Type_ReStart);
+        Assert.Equal("ReStart", box.transform.Find("blue_retry/Text").GetComponent<Text>().text);
+        box.transform.Find("blue_retry").GetComponent<Button>().onClick.Invoke();
+        Assert.True(Host.bQuit);
+        Assert.True(box.gameObject.activeSelf);
     }
 
     [Fact]

@@ -231,23 +231,13 @@ namespace UnityEngine
     }
 
     /// <summary>The device's Java bridge: calls reach no Java and return the type's default.</summary>
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
-        public AndroidJavaObject(string className, params object[] args) { }
+        public AndroidJavaObject(string className) { }
 
-        public void Call(string methodName, params object[] args) { }
-        public T Call<T>(string methodName, params object[] args) { return default(T); }
         public void CallStatic(string methodName, params object[] args) { }
         public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
-
-        public T GetStatic<T>(string fieldName)
-        {
-            if (typeof(T) == typeof(AndroidJavaObject))
-                return (T)(object)new AndroidJavaObject(fieldName);
-            return default(T);
-        }
-
-        public void Dispose() { }
+        public T GetStatic<T>(string fieldName) { return default(T); }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
