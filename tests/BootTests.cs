@@ -184,8 +184,7 @@ public class BootTests
             string strPersistent = GameHost.NewFolder();
             GameHost.Start("update_check = { updatefinish = function() bDone = true end, retrydownload = function() bRetry = true end }" +
                 " function State() return bDone, bRetry end function Main() end", "", strPersistent);
-            LuaInterface.LuaFunction set = (LuaInterface.LuaFunction)Util.CallGlobalMethod("load", "update_check.updatetable = { ['up/a.txt'] = '" + strUrl + "/a.txt' } GetTable('update_check.updatetable')")[0];
-            set.Call();
+            GameHost.Lua("update_check.updatetable = { ['up/a.txt'] = '" + strUrl + "/a.txt' } GetTable('update_check.updatetable')");
             for (int i = 0; i < 500 && !File.Exists(Path.Combine(strPersistent, "up", "a.txt")); i++)
             {
                 Thread.Sleep(5);
@@ -195,8 +194,7 @@ public class BootTests
             Assert.Equal("content of /a.txt", File.ReadAllText(Path.Combine(strPersistent, "up", "a.txt")));
             Assert.Equal(true, Util.CallGlobalMethod("State")[0]);
 
-            set = (LuaInterface.LuaFunction)Util.CallGlobalMethod("load", "update_check.updatetable = { ['b.txt'] = '" + strUrl + "/missing.txt' } GetTable('update_check.updatetable')")[0];
-            set.Call();
+            GameHost.Lua("update_check.updatetable = { ['b.txt'] = '" + strUrl + "/missing.txt' } GetTable('update_check.updatetable')");
             for (int i = 0; i < 500 && (Box() == null || !Box().gameObject.activeSelf); i++)
             {
                 Thread.Sleep(5);

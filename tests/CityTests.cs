@@ -118,8 +118,8 @@ public class CityTests
     public void ResetGameClearsCityUserDataAndBuildings()
     {
         GameManager gm = EnterCity();
-        ((LuaInterface.LuaFunction)Util.CallGlobalMethod("load", "_GameData = { user_info = { id = 5 }, building_info_kv = { a = { type = 10, level = 2 } } }" +
-            " GetTable('_GameData.user_info') GetTable('_GameData.building_info_kv')")[0]).Call();
+        GameHost.Lua("_GameData = { user_info = { id = 5 }, building_info_kv = { a = { type = 10, level = 2 } } }" +
+            " GetTable('_GameData.user_info') GetTable('_GameData.building_info_kv')");
         Assert.Equal(2, City.GetBuildLV(10));
         gm.ResetGame();
         GameHost.Frames(1);

@@ -18,7 +18,7 @@ public class GameManagerTests
     /// <summary>A Lua function that records its arguments for Last(i).</summary>
     static LuaFunction Recorder()
     {
-        return (LuaFunction)((LuaFunction)Util.CallGlobalMethod("load", "return Record")[0]).Call()[0];
+        return (LuaFunction)GameHost.Lua("return Record")[0];
     }
 
     static object Last(int i)
@@ -108,7 +108,7 @@ public class GameManagerTests
         GameManager gm = GameHost.Start(strLua);
         Assert.Null(gm.GetUserDataByKey("id"));
         Assert.Null(gm.GetUserDataByKeyArray("alliance", "id"));
-        ((LuaFunction)Util.CallGlobalMethod("load", "_GameData = { user_info = { id = 9, name = 'n', alliance = { id = 0 } } } GetTable('_GameData.user_info')")[0]).Call();
+        GameHost.Lua("_GameData = { user_info = { id = 9, name = 'n', alliance = { id = 0 } } } GetTable('_GameData.user_info')");
         gm.UpdateUserdata("name", "m");
         gm.UpdateUserdata("nokey", 1);
         Assert.Equal("m", gm.GetUserDataByKey("name"));

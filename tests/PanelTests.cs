@@ -81,7 +81,7 @@ public class PanelTests
     public void PanelCreateHandlesTheFinishAndTheBundleDataIsReleasedAfterFiveSeconds()
     {
         PanelManager panels = Start();
-        ((LuaInterface.LuaFunction)Util.CallGlobalMethod("load", "panel_create = { CallPanelFinish = function(n, go) tCalls[#tCalls + 1] = 'create:' .. n .. ':' .. go.name end }")[0]).Call();
+        GameHost.Lua("panel_create = { CallPanelFinish = function(n, go) tCalls[#tCalls + 1] = 'create:' .. n .. ':' .. go.name end }");
         panels.PushPanel("panel_c", 7);
         GameHost.Frames(2);
         Assert.Equal("create:7:panel_c", Calls());
@@ -107,7 +107,7 @@ public class PanelTests
         panels.LoadCityRoot("panel_a", go => root = go);
         panels.LoadCityBuildBoard("panel_b", go => board = go);
         panels.CreateOtherObj("panel_c", go => other = go);
-        ((LuaInterface.LuaFunction)Util.CallGlobalMethod("load", "panel_create = { CallPanelFinish = function(n, go) tCalls[#tCalls + 1] = 'obj:' .. n .. ':' .. tostring(go and go.name) end }")[0]).Call();
+        GameHost.Lua("panel_create = { CallPanelFinish = function(n, go) tCalls[#tCalls + 1] = 'obj:' .. n .. ':' .. tostring(go and go.name) end }");
         panels.LoadObj("PANEL_MAIN", 5);
         panels.LoadObj("nothing", 6);
         GameHost.Frames(2);
