@@ -130,8 +130,14 @@ public class CacheManager : Base
         WorldBaseData.vPos.y = WorldBaseData.vPos.y + 80.0f;
         WorldBaseData.nMapPos = nMapY * mapManager.nMaxMapX + nMapX;
         WorldBaseData.strName = (string)hash["name"];
-        // Entries are reused, so abbr is reset here or an earlier tile's value would remain.
+        // Entries are reused, so the alliance and camp values are reset here or an earlier tile's
+        // values would remain.
         WorldBaseData.abbr = string.Empty;
+        WorldBaseData.nGuildID = 0;
+        WorldBaseData.strLandabbr = string.Empty;
+        WorldBaseData.nLandGuildID = 0;
+        WorldBaseData.strLandGuideName = string.Empty;
+        WorldBaseData.nLandColor = 0;
         if (hash.ContainsKey("alliance"))
         {
             Hashtable alliance = hash["alliance"] as Hashtable;

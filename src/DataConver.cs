@@ -241,6 +241,10 @@ public static class DataConver
 
         Util.Log("Get Table " + strname + "From Lua");
         LuaTable table = luastate.GetTable(strname);
+        if (table == null)
+        {
+            return 0;
+        }
         Hashtable resulthash = null;
 
         switch (strname)

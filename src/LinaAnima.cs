@@ -231,9 +231,9 @@ public class LinaAnima : MonoBehaviour
             return;
         fXOffset = fXOffset >= 20.0f ? 0.0f : fXOffset;
         fXOffset += 20.0f * Time.deltaTime ;
-        // Near-20 values snap to exactly 20, so the last frame of a cycle draws the wrapped strip
-        // at full cell width.
-        if (Mathf.Abs(20.0f - fXOffset) < 0.01f)
+        // Values near or past 20 snap to exactly 20, so the last frame of a cycle draws the
+        // wrapped strip at full cell width.
+        if (20.0f - fXOffset < 0.01f)
             fXOffset = 20.0f;
         RefreshMesh(fXOffset);
 

@@ -280,8 +280,8 @@ public class NoviceGuideCtr : MonoBehaviour
     }
     public void ShowCityToGuide(Transform[] SrcTrans, bool bAddBtn)
     {
-        // This uses the text stored by GuideToFighttown. Targets are framed only after that
-        // message closes.
+        // This uses the text and delay stored by GuideToFighttown. Targets are framed only after
+        // that message closes.
         SetInfo(fTextPos, strHeadIcon, strTextinfo, string.Empty, () =>
         {
             MsgObj.SetActive(false);
@@ -313,7 +313,7 @@ public class NoviceGuideCtr : MonoBehaviour
             vSize.x = 256f;
             vSize.y = 256f;
             ChangeUIParent(true, SrcTrans);
-        }, 5f);
+        }, fTextDeLay);
     }
     public void ResumeCity()
     {

@@ -225,6 +225,12 @@ public class GameManagerTests
         Assert.True(gm.Login_Btn.gameObject.activeSelf);
         gm.Login_Btn.onClick.Invoke();
         Assert.True(GameHost.Logged("QuickSDK.login"));
+
+        // A tablet taller than 1280 pixels is letterboxed by its own height.
+        GameHost.Prepare(strLua);
+        Host.SetScreen(2048, 2732);
+        GameHost.Frames(3);
+        Assert.Equal(2732f * 9 / 16 / 2048, GameHost.Mager<GameManager>("GameManager").SceneCamera.rect.width, 4);
     }
 
     [Fact]

@@ -68,6 +68,9 @@ public class LuaBridgeTests
         Assert.Empty(GameHost.Mager<MarchManager>("MarchManager").GetMarchHash());
         Assert.Equal(9.0, gm.globalConstHash["max"]);
         Assert.Equal(40.0, UIChatList.ChildSizeList[2.0]);
+        // A table that the script has not defined yet leaves its store as it was.
+        GameHost.Lua("flag_data = nil GetTable('flag_data')");
+        Assert.Equal("f", GameHost.Mager<MapManager>("MapManager").GetFlagHash()[1.0]);
     }
 
     [Fact]

@@ -74,5 +74,11 @@ public class MarchTests
         GameHost.Frames(60 * 16);
         Assert.Equal(0, gm.LineRoot.childCount);
         Assert.Equal(0, top.childCount);
+
+        // Two marches on one route, added one after another, share one line.
+        MarchManager marches = GameHost.Mager<MarchManager>("MarchManager");
+        foreach (int nID in new[] { 7, 8 })
+            marches.AddMarch(new WarMarchData { nBindID = nID, nSrcX = 1, nSrcY = 2, nDestX = 3, nDestY = 8, EndTime = 200000 });
+        Assert.Equal(1, gm.LineRoot.childCount);
     }
 }

@@ -81,7 +81,7 @@ public class PanelTests
     public void PanelCreateHandlesTheFinishAndTheBundleDataIsReleasedAfterFiveSeconds()
     {
         PanelManager panels = Start();
-        GameHost.Lua("panel_create = { CallPanelFinish = function(n, go) tCalls[#tCalls + 1] = 'create:' .. n .. ':' .. go.name end }");
+        GameHost.Lua("panel_create = { CallPanelFinish = function(n, go) tCalls[#tCalls + 1] = 'create:' .. n .. ':' .. tostring(go and go.name) end }");
         panels.PushPanel("panel_c", 7);
         GameHost.Frames(2);
         Assert.Equal("create:7:panel_c", Calls());
@@ -97,6 +97,19 @@ public class PanelTests
         GameHost.Frames(2);
         Assert.True(GameHost.Logged("panel_noneis load Faile"));
         Assert.Null(panels.GetUI("panel_none"));
+        // A failed panel can be pushed again, and the panel it hid is shown again; so when the
+        // bundle holds no such asset.
+        Assert.True(panels.GetUI("panel_c").gameObject.activeSelf);
+        db.SetDBCtr(DBCtrlType.Type_Updata, "panel_d", BootTests.Bundle("other"));
+        panels.PushPanel("panel_d", 9);
+        GameHost.Frames(2);
+        Assert.EndsWith("disable:panel_c enable:panel_c create:9:nil", Calls());
+        Assert.True(panels.GetUI("panel_c").gameObject.activeSelf);
+        panels.PushPanel("panel_none", 8);
+        panels.PushPanel("panel_d", 9);
+        GameHost.Frames(2);
+        Assert.False(GameHost.Logged("Is Creating"));
+        Assert.EndsWith("create:9:nil disable:panel_c enable:panel_c disable:panel_c enable:panel_c create:9:nil", Calls());
     }
 
     [Fact]

@@ -12,8 +12,8 @@ public class SdkTests
         " function Logins() return nLogin, strUid, strToken end" +
         " panel_passport = { newaccountok = function() bSwitched = true end } function Switched() return bSwitched end" +
         " function GetGoldByGiftPack(id) return id * 100 end function getres(k) return 42 end" +
-        " function getuserdata(k) if k == 'vip' then return 3 end return 900 end" +
-        " function getuserdatabychildname(a, k) if k == 'name' then return 'guild' end return 7 end" +
+        " function getuserdata(k) if k == 'vip' then return 3 end return 90000 end" +
+        " function getuserdatabychildname(a, k) if k == 'name' then return 'guild' end return 70000 end" +
         " update_check = { setresult = function(r) strResult = r end } function Result() return strResult end" +
         " _GameData = { user_info = { id = 1001, name = 'me' }, building_info_kv = { a = { type = 10, level = 6 } } }" +
         " function Main() GetTable('_GameData.user_info') GetTable('_GameData.building_info_kv') end";
@@ -85,6 +85,7 @@ public class SdkTests
         Assert.True(GameHost.Logged("QuickSDK.createRole gameRoleBalance=0 gameRoleID=1001 gameRoleLevel=1 gameRoleName=me"));
         sdk.EnterServer();
         Assert.True(GameHost.Logged("QuickSDK.enterGame gameRoleBalance=42 gameRoleID=1001 gameRoleLevel=6 gameRoleName=me partyName=guild serverID=12 serverName=12 vipLevel=3"));
+        Assert.True(GameHost.Logged("gameRolePower=90000 partyId=70000"));
         sdk.RoleLVUp(7);
         Assert.True(GameHost.Logged("gameRoleLevel=7"));
 

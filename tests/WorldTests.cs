@@ -150,6 +150,17 @@ public class WorldTests
         Assert.Equal("t1_lv2", city.Find("Build").GetComponent<Image>().sprite.name);
         Assert.Equal("rss_rise_1", res.Find("Build").GetComponent<Image>().sprite.name);
         Assert.Equal("me", gm.GUIRoot.transform.Find("Canvas/WorldMap/Map/board").GetChild(0).Find("player/name").GetComponent<TextMesh>().text);
+
+        // Territory from the last row of a piece goes on into the piece below: its cells 1, 2 and 7.
+        GameHost.Lua("_GameData.grid_info.c = { listtype = 4, x = 2, y = 35, name = 'l', base_type = 1, invade = 0, landalliance = { alliance_id = 9, logo = 3 } }" +
+            " GetTable('_GameData.grid_info')");
+        MapManager map = GameHost.Mager<MapManager>("MapManager");
+        map.RefreshBuildData();
+        GameHost.Frames(60);
+        map.SetShowLand();
+        Color[] colors = pieces.Find("0_1/Plane").GetComponent<MeshFilter>().mesh.colors;
+        Assert.Equal(new[] { Color.white, Color.white, Color.white }, new[] { colors[6], colors[12], colors[42] });
+        Assert.Equal(Color.white, pieces.Find("0_0/Plane").GetComponent<MeshFilter>().mesh.colors[(35 * 5 + 2) * 6]);
     }
 
     const string strGrid = " a = { listtype = 1, x = 3, y = 40, name = 'me', owner = 1001, level = 5, flag = 1, city_status = 0, fighting = false, captives = {} },";
@@ -190,6 +201,13 @@ public class WorldTests
         Assert.NotNull(pieces.Find("-1_0"));
         GameHost.Frames(2);
         Assert.False(arow.gameObject.activeSelf);
+        // A swipe flings the view on for a while, slowing down.
+        map.SetLerpMove(new Vector3(100, 0, 0), new Vector3(100, 0, 0));
+        float fStart = gm.SceneCamera.transform.localPosition.x;
+        GameHost.Frames(10);
+        float fTen = gm.SceneCamera.transform.localPosition.x;
+        GameHost.Frames(10);
+        Assert.True(fTen > fStart && gm.SceneCamera.transform.localPosition.x - fTen < fTen - fStart);
     }
 
     [Fact]
@@ -233,6 +251,11 @@ public class WorldTests
             GameHost.Frames(15);
             Assert.EndsWith("open:" + cell[0] + "," + cell[1], (string)Util.CallGlobalMethod("Calls")[0]);
         }
+        // A tap on the window's piece below the map's last row is ignored.
+        Transform below = gm.GUIRoot.transform.Find("Canvas/WorldMap/Map/MapTrans/0_2");
+        map.GroundCallBack(MathScr.CacluateVectorByBuild(2, 80, 144f, 71.111115f, vOrignal), below.localPosition, below);
+        GameHost.Frames(15);
+        Assert.EndsWith("open:9,71", (string)Util.CallGlobalMethod("Calls")[0]);
     }
 
     [Fact]
@@ -240,7 +263,8 @@ public class WorldTests
     {
         GameManager gm = EnterWorld();
         CacheManager cache = GameHost.Mager<CacheManager>("CacheManager");
-        Transform build = ShowTiles(gm, " b = { listtype = 2, x = 5, y = 42, name = 'f', owner = 0, level = 2, res_type = 1, status = 0 }");
+        Transform build = ShowTiles(gm, " b = { listtype = 2, x = 5, y = 42, name = 'f', owner = 0, level = 2, res_type = 1, status = 0," +
+            " alliance = { id = 7, abbr = 'AB' }, landalliance = { abbr = 'LA', alliance_id = 9, name = 'n', logo = 3 } }");
         MapBaseCacheData old = cache.GetServerDataList().Find(d => d.nX == 5 && d.nY == 42);
         Assert.NotNull(build.Find("res_21509_5_42"));
 
@@ -253,6 +277,8 @@ public class WorldTests
         ShowTiles(gm, " c = { listtype = 2, x = 7, y = 44, name = 'g', owner = 0, level = 2, res_type = 1, status = 0 }," +
             " d = { listtype = 2, x = 6, y = 41, name = 'h', owner = 0, level = 3, res_type = 1, status = 0 }");
         Assert.Same(old, cache.GetServerDataList().Find(d => d.nX == 6 && d.nY == 41));
+        // The reused entry keeps nothing of the alliance and camp of the tile it came from.
+        Assert.Equal(new object[] { "", 0, "", 0, "", 0 }, new object[] { old.abbr, old.nGuildID, old.strLandabbr, old.nLandGuildID, old.strLandGuideName, old.nLandColor });
         cache.RemoveDataByPos(6, 41);
         cache.ClearCurMapData();
     }

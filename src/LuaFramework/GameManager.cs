@@ -1184,7 +1184,7 @@ namespace LuaFramework
             {
                 fScreenSHeight = nScreenH;
             }
-            float fNeedW = fScreenSHeight * fTargetWRate;
+            float fNeedW = nScreenH * fTargetWRate;
             Util.Log("Cur Screen W " + fNeedW.ToString("f3") + "H " + fScreenSHeight.ToString("f1"), true, false, "<color=#ffffff>");
             if(fNeedW < nScreenW)
             {

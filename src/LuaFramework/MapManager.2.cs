@@ -507,6 +507,10 @@ namespace LuaFramework {
             else//NEW ONE
             {
                 scr = GetFreeWarLine(data.nSrcX, data.nSrcY, data.nDestX, data.nDestY);
+                scr.nSrcX = data.nSrcX;
+                scr.nSrcY = data.nSrcY;
+                scr.nDestX = data.nDestX;
+                scr.nDestY = data.nDestY;
                 scr.vSrcPos = data.vSrcPos;
                 scr.vDestPos = data.vDestPos;
                 scr.LineScr.SetLineData(scr.vSrcPos, scr.vDestPos, CameraTrans, this, GetLineType(data.nOwnID,data.nAllianceID));

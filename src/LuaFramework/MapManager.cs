@@ -2758,7 +2758,7 @@ namespace LuaFramework
                     bool bExitBuild = false;
                     for (int m = 0; m < BuildList.Count; m++)
                     {
-                        if (NewSceneObjList[i].data.nArrayPos == BuildList[m])
+                        if (SceneObjSizeList[NewSceneObjList[i].data.nArrayPos].Contains(BuildList[m]))
                         {
                             bExitBuild = true;
                             break;
@@ -2972,6 +2972,9 @@ namespace LuaFramework
             value = value / 400f * 15f;
             fSpeed = value;
             fSpeed = fSpeed < 12 ? 12 : fSpeed;
+            // The fling runs fMaxTime from now.
+            fAutoMoveTime = fMaxTime;
+            fAutoStartTime = Time.time;
         }
         /// <summary>
         /// Ends any tween or fling. A position report is sent only when the view has moved far
@@ -3293,12 +3296,13 @@ namespace LuaFramework
             int ntempYPos = nY+1;
             int ntempYPos1 = nY + 1;
             int ntempYpos2 = ntempYPos + 1;
-            // A piece has 36 rows, 0 to 35. A row past 35 continues as row 0 of the piece below.
-            // That piece may be outside the window, and then this cell is skipped.
+            // A piece has 36 rows, 0 to 35. A row past 35 continues in the piece below, row 36 as
+            // row 0 and row 37 as row 1. That piece may be outside the window, and then this cell
+            // is skipped.
             if (ntempYpos2 > 35)
             {
                 data = GetDataInMapArray(nMapX, nMapY +1);
-                ntempYpos2 = 0;
+                ntempYpos2 -= 36;
             }
             if (data != null)
             {
@@ -3331,10 +3335,16 @@ namespace LuaFramework
             }
             // The neighbour column can fall off either side of the piece. Column 5 becomes column
             // 0 of the piece to the right, and column -1 becomes column 4 of the piece to the
-            // left.
+            // left. Its row 36 is row 0 of the piece below.
+            int nNextMapY = nMapY;
+            if (ntempYPos > 35)
+            {
+                nNextMapY = nMapY + 1;
+                ntempYPos = 0;
+            }
             if (nNextIndex > 4)
             {
-                data = GetDataInMapArray(nMapX + 1, nMapY);
+                data = GetDataInMapArray(nMapX + 1, nNextMapY);
                 if (data != null)
                 {
                     nNextIndex = 0;
@@ -3344,7 +3354,7 @@ namespace LuaFramework
             }
             else if (nNextIndex < 0)
             {
-                data = GetDataInMapArray(nMapX - 1, nMapY);
+                data = GetDataInMapArray(nMapX - 1, nNextMapY);
                 if (data != null)
                 {
                     nNextIndex = 4;
@@ -3354,9 +3364,12 @@ namespace LuaFramework
             }
             else
             {
-                 data = GetDataInMapArray(nMapX, nMapY);
+                 data = GetDataInMapArray(nMapX, nNextMapY);
+                 if (data != null)
+                 {
                     nIndex = ntempYPos * 5 + nNextIndex;
                     AddLandDataToList(data, nIndex, id, col);
+                 }
             }
         }
         /// <summary>
@@ -3407,7 +3420,7 @@ namespace LuaFramework
             ngroundY = 0;
             vBuildPos = Vector3.zero;
             // The loop index advances only when the point is outside the current diamond. A hit
-            // either breaks out or is tested again at the same index.
+            // always ends the search; outside the map's cells it leaves 0, 0.
             for (int i = 0; i < data.MapMesh.vertexCount; )
             {
                 vList[0] = vertlist[i];
@@ -3440,6 +3453,7 @@ namespace LuaFramework
                         ngroundX = nMaxCount%(nNodeX*nMaxMapX);
                         break;
                     }
+                    break;
                 }
                 else
                 {
@@ -3747,6 +3761,8 @@ namespace LuaFramework
             LoadSceneBuildConfig((byte[] bytedata) => {
                 if (bytedata == null)
                     return;
+                // Each load replaces the records, so a second callback does not add them twice.
+                SceneDataList.Clear();
                 bytedata = System.Convert.FromBase64String(System.Text.Encoding.UTF8.GetString(bytedata));
                 int nCount = bytedata.Length;
                 int nIndex = 0;

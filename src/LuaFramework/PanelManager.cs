@@ -480,6 +480,12 @@ namespace LuaFramework {
 
             if (request == null||request.asset == null)
             {
+                // Not created: the name may be pushed again, and the panel it hid comes back.
+                WaitToCreateList.Remove(name);
+                if (panelCur != null && panelCur.GetUIType() != 1 && !MainUiList.ContainsKey(name))
+                {
+                    panelCur.Enable();
+                }
                 Util.CallMethod("panel_create", "CallPanelFinish", nfun, null);
                 Util.Log(name + " is No exit",true);
                 yield break;
@@ -543,6 +549,11 @@ namespace LuaFramework {
                 if(ab == null)
                 {
                     Util.Log(name + "is load Faile",true);
+                    WaitToCreateList.Remove(name);
+                    if (panelCur != null && panelCur.GetUIType() != 1 && !MainUiList.ContainsKey(name))
+                    {
+                        panelCur.Enable();
+                    }
                     return;
                 }
                 StartCoroutine(createui(name,ab,nfun));

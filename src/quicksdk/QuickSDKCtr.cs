@@ -176,14 +176,14 @@ public class QuickSDKCtr : ChannelSDK {
         nValue = 1;
         if (obj != null && obj.Length > 0)
         {
-            nValue = System.Convert.ToInt16(obj[0]);
+            nValue = System.Convert.ToInt32(obj[0]);
         }
         info.gameRolePower = nValue.ToString();
         obj = Util.CallGlobalMethod("getuserdatabychildname", "alliance", "id");
         nValue = 1;
         if (obj != null && obj.Length > 0)
         {
-            nValue = System.Convert.ToInt16(obj[0]);
+            nValue = System.Convert.ToInt32(obj[0]);
         }
         info.partyId = nValue.ToString();
         info.professionId = "0";
