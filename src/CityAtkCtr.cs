@@ -269,7 +269,7 @@ public class CityAtkCtr : MonoBehaviour
 	IEnumerator TalkOf0()
 	{
 		GameObject Soildier = Resources.Load("Soldier_square") as GameObject;
-		Soildier = GameObject.Instantiate(Soildier) as GameObject;
+		Soildier = GameObject.Instantiate(Soildier);
 		Soildier.transform.SetParent(this.gameObject.transform);
 		Soildier.transform.localPosition = new Vector3(1556f,-606f,0f);
 		Soildier.transform.localScale = Vector3.one;
@@ -286,11 +286,11 @@ public class CityAtkCtr : MonoBehaviour
 		yield return new WaitForSeconds(1f);
 		
 		GameObject Bow1 = Resources.Load("Bow") as GameObject;
-		Bow1 = GameObject.Instantiate(Bow1) as GameObject;
+		Bow1 = GameObject.Instantiate(Bow1);
 		Bow1.transform.SetParent(this.gameObject.transform);
 		Bow1.transform.localPosition = Vector3.zero;
 		Bow1.transform.localScale = Vector3.one;
-		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6738") as object[];
+		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6738");
 		msgcall = TalkOfOne;
 		string talkstr = (string)Str[0];
 		msgObj.SetActive(true);
@@ -325,7 +325,7 @@ public class CityAtkCtr : MonoBehaviour
 		yield return new WaitForSeconds(0.5f);
 		
 		GameObject Attack1 = Resources.Load("attack a city") as GameObject;
-		Attack1 = GameObject.Instantiate(Attack1) as GameObject;
+		Attack1 = GameObject.Instantiate(Attack1);
 		Attack1.transform.SetParent(this.gameObject.transform);
 		Attack1.transform.localPosition = new Vector3(486.5f,-513.3f,0f);
 		Attack1.transform.localScale = Vector3.one;
@@ -336,7 +336,7 @@ public class CityAtkCtr : MonoBehaviour
 		gamemager.ShowBeAtkAnima(show);
 		
 		yield return new WaitForSeconds(2f);
-		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6739") as object[];
+		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6739");
 		msgcall = TalkOfTwo;
 		string talkstr = (string)Str[0];
 		msgObj.SetActive(true);
@@ -347,7 +347,7 @@ public class CityAtkCtr : MonoBehaviour
 		// The catapult phalanx is made here but shown only in Talkof2, so its position is ready
 		// for the camera move in that step.
 		GameObject Mangone = Resources.Load("Catapult_phalanx") as GameObject;
-		Mangone = GameObject.Instantiate(Mangone) as GameObject;
+		Mangone = GameObject.Instantiate(Mangone);
 		Mangone.transform.SetParent(this.gameObject.transform);
 		Mangone.transform.localPosition = new Vector3(1927f,-521f,0f);
 		Mangone.transform.localScale = Vector3.one;
@@ -371,7 +371,7 @@ public class CityAtkCtr : MonoBehaviour
 		
 		yield return new WaitForSeconds(2f);
 
-		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6740") as object[];
+		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6740");
 		msgcall = TalkOfThree;
 		string talkstr = (string)Str[0];
 		msgObj.SetActive(true);
@@ -386,7 +386,7 @@ public class CityAtkCtr : MonoBehaviour
 	{
 		//发出石弹
 		GameObject stone = Resources.Load("Catapult") as GameObject;
-		stone = GameObject.Instantiate(stone) as GameObject;
+		stone = GameObject.Instantiate(stone);
 		stone.transform.SetParent(this.gameObject.transform);
 		stone.transform.localPosition = Vector3.zero;
 		stone.transform.localScale = Vector3.one;
@@ -425,7 +425,7 @@ public class CityAtkCtr : MonoBehaviour
 		
 		yield return new WaitForSeconds(2f);
 		
-		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6741") as object[];
+		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6741");
 		msgcall = TalkOfFour;
 		string talkstr = (string)Str[0];
 		msgObj.SetActive(true);
@@ -465,7 +465,7 @@ public class CityAtkCtr : MonoBehaviour
 		// Every soldier spawned by RandomCreate is told to walk back.
 		BackAnima();	//其它路的军兵都回去
 		GameObject die = Resources.Load("Broken_catapult") as GameObject;
-		die = GameObject.Instantiate(die) as GameObject;
+		die = GameObject.Instantiate(die);
 		die.transform.SetParent(this.gameObject.transform);
 		die.transform.localPosition = new Vector3(1556f,-663f,0f);
 		die.transform.localScale = Vector3.one;
@@ -479,7 +479,7 @@ public class CityAtkCtr : MonoBehaviour
 		Corpse_two.SetActive(true);
 		
 		yield return new WaitForSeconds(1f);
-		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6742") as object[];
+		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6742");
 		msgcall = TalkofFive;
 		string talkstr = (string)Str[0];
 		msgObj.SetActive(true);
@@ -525,7 +525,7 @@ public class CityAtkCtr : MonoBehaviour
 		Util.CallMethod("audio", "playsound", "xinshou_neicheng_action1");
 		
 		//播放文字
-		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6743") as object[];
+		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6743");
 		msgcall = TalkOfZero;
 		string talkstr = (string)Str[0];
 		msgObj.SetActive(true);

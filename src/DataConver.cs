@@ -171,7 +171,7 @@ public static class DataConver
         ToLua.CheckArgsCount( L, 1);
         LuaTable table = ToLua.CheckLuaTable(L, 1); 
 
-        ChatManager chatManager = (ChatManager)Appinstance.GetManager<ChatManager>("ChatManager");
+        ChatManager chatManager = Appinstance.GetManager<ChatManager>("ChatManager");
         Hashtable resulthash = new Hashtable();
 
         SetTable(table, ref resulthash);
@@ -186,7 +186,7 @@ public static class DataConver
         ToLua.CheckArgsCount(L, 1);
         LuaTable table = ToLua.CheckLuaTable(L, 1);
 
-        GameManager gameManager = (GameManager)Appinstance.GetManager<GameManager>("GameManager");
+        GameManager gameManager = Appinstance.GetManager<GameManager>("GameManager");
         Hashtable resulthash = new Hashtable();
 
         SetTable(table, ref resulthash);
@@ -255,7 +255,7 @@ public static class DataConver
                 break;
             case "flag_data":
                 {
-                    MapManager mapmanager = (MapManager)Appinstance.GetManager<MapManager>("MapManager");
+                    MapManager mapmanager = Appinstance.GetManager<MapManager>("MapManager");
                     // The store's existing Hashtable is passed in so SetTable clears and refills
                     // that same instance, and anything already holding it sees the new contents.
                     resulthash = mapmanager.GetFlagHash();
@@ -267,7 +267,7 @@ public static class DataConver
 
             case "_GameData.user_info":
                 {
-                    GameManager gameManager = (GameManager)Appinstance.GetManager<GameManager>("GameManager");
+                    GameManager gameManager = Appinstance.GetManager<GameManager>("GameManager");
                     resulthash = gameManager.GetHash();
 
                     SetTable(table, ref resulthash);
@@ -277,7 +277,7 @@ public static class DataConver
                 break;
             case "_GameData.grid_info":
                 {
-                    MapManager mapmanager = (MapManager)Appinstance.GetManager<MapManager>("MapManager");
+                    MapManager mapmanager = Appinstance.GetManager<MapManager>("MapManager");
                     resulthash = mapmanager.GetWorldHash();
 
                     SetTable(table, ref resulthash);
@@ -287,7 +287,7 @@ public static class DataConver
                 break;
             case "_GameData.building_info_kv":
                 {
-                    CityManager cityManager = (CityManager)Appinstance.GetManager<CityManager>("CityManager");
+                    CityManager cityManager = Appinstance.GetManager<CityManager>("CityManager");
                     resulthash = cityManager.GetBuildHash();
 
                     SetTable(table, ref resulthash);
@@ -297,7 +297,7 @@ public static class DataConver
                 break;
             case "_GameData.march_list_info":
                 {
-                    MarchManager marchManager = (MarchManager)Appinstance.GetManager<MarchManager>("MarchManager");
+                    MarchManager marchManager = Appinstance.GetManager<MarchManager>("MarchManager");
                     resulthash = marchManager.GetMarchHash();
 
                     SetTable(table, ref resulthash);
@@ -307,7 +307,7 @@ public static class DataConver
                 break;
             case "GLobalConst":
                 {
-                    GameManager gameManager = (GameManager)Appinstance.GetManager<GameManager>("GameManager");
+                    GameManager gameManager = Appinstance.GetManager<GameManager>("GameManager");
                     resulthash = gameManager.globalConstHash;
                     SetTable(table, ref resulthash);
                     gameManager.globalConstHash = resulthash;
@@ -315,7 +315,7 @@ public static class DataConver
                 break;
             case "update_check.updatetable":
                 {
-                    UpdateManager updateManager = (UpdateManager)Appinstance.GetManager<UpdateManager>("UpdateManager");
+                    UpdateManager updateManager = Appinstance.GetManager<UpdateManager>("UpdateManager");
                     // Update and version data always start from null, so each call gets a new
                     // Hashtable, not a shared one.
                     resulthash = null;
@@ -326,7 +326,7 @@ public static class DataConver
             case "game_server_version":
             case "game_local_version":
                 {
-                    DBManager dbManager = (DBManager)Appinstance.GetManager<DBManager>("DBManager");
+                    DBManager dbManager = Appinstance.GetManager<DBManager>("DBManager");
                     resulthash = null;
                     SetTable(table, ref resulthash);
                     dbManager.SaveVerSion(resulthash);                 
@@ -354,7 +354,7 @@ public static class DataConver
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     static int GetTime(IntPtr L)
     {
-        GameManager gameManager = (GameManager)Appinstance.GetManager<GameManager>("GameManager");
+        GameManager gameManager = Appinstance.GetManager<GameManager>("GameManager");
         long gtm = gameManager.GetCurTime();
          LuaDLL.lua_pushnumber(L, gtm);
         return 1;
@@ -461,7 +461,7 @@ public static class DataConver
         table.Dispose();
         while (it.MoveNext())
         {
-            DictionaryEntry keyValues = (DictionaryEntry)it.Current;
+            DictionaryEntry keyValues = it.Current;
             if (keyValues.Value.GetType() == typeof(LuaTable))
             {
                 Hashtable tempTable = new Hashtable();
@@ -611,7 +611,7 @@ public static class DataConver
         // The double argument is truncated toward zero; values outside the target range do not
         // throw, and the unchecked cast result is unspecified. The same holds for the other
         // *ToStream functions.
-        short num = (short)(System.Int16)LuaDLL.luaL_checknumber(L, 1);
+        short num = (short)LuaDLL.luaL_checknumber(L, 1);
 
         byte[] src = null;
         try
@@ -638,7 +638,7 @@ public static class DataConver
     {
         ToLua.CheckArgsCount(L, 1);
 
-        ushort num = (ushort)(System.UInt16)LuaDLL.luaL_checknumber(L, 1);
+        ushort num = (ushort)LuaDLL.luaL_checknumber(L, 1);
 
         byte[] src = null;
         try

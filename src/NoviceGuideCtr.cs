@@ -1062,7 +1062,7 @@ public class NoviceGuideCtr : MonoBehaviour
         Init();
         logmager.AddDataToList("NewbieCityAtk","start", "Newbie");
         GameObject obj = Resources.Load("CityAtk") as GameObject;
-        obj = Instantiate(obj) as GameObject;
+        obj = Instantiate(obj);
         obj.transform.SetParent(Util.Get<Transform>(gamemager.GUIRoot, "Canvas/CityMap/Map"));
         obj.transform.localPosition = Vector3.zero;
         obj.transform.localScale = Vector3.one;

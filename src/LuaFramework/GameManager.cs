@@ -1035,7 +1035,7 @@ namespace LuaFramework
             }
             strmachineid = SystemInfo.deviceUniqueIdentifier;
             Application.targetFrameRate = 60;
-            Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+            Screen.sleepTimeout = SleepTimeout.NeverSleep;
             Application.runInBackground = true;
             QualitySettings.vSyncCount = 0;
             MathScr.InitAnimaHash();
@@ -1166,7 +1166,7 @@ namespace LuaFramework
             this.fScreenH = 1280f / nScreenH;
             float fScreenSHeight = 0;
             float fTargetWRate = 9f / 16;
-            float fCurRate = (float)nScreenW / (float)nScreenH;
+            float fCurRate = (float)nScreenW / nScreenH;
             if(Mathf.Abs(fTargetWRate - fCurRate) < 0.1f)
             {
                 return;

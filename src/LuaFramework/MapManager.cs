@@ -1290,7 +1290,7 @@ namespace LuaFramework
                 return BuildBackUpList[nFreeBuildIndex++];
             }
             BuildData curdata = new BuildData();
-            curdata.BuildObj =(GameObject)Instantiate(BuildPre);
+            curdata.BuildObj =Instantiate(BuildPre);
             curdata.BuildObj.transform.SetParent(BuildPre.transform.parent, false);
             curdata.BuildObj.transform.localScale = Vector3.one;
             curdata.BuildObj.SetActive(true);
@@ -1356,7 +1356,7 @@ namespace LuaFramework
             for (int i = 0; i < nAddCount; i++)
             {
                 BuildData curdata = new BuildData();
-                curdata.BuildObj = (GameObject)Instantiate(BuildPre);
+                curdata.BuildObj = Instantiate(BuildPre);
                 curdata.BuildObj.transform.SetParent(BuildPre.transform.parent, false);
                 curdata.BuildObj.transform.localScale = Vector3.one;
                 curdata.BuildObj.SetActive(true);
@@ -2057,7 +2057,7 @@ namespace LuaFramework
                                 // zero.
                                 if (data.nMaxHP > 0)
                                 {
-                                    data.HpBanner.fillAmount = (float)data.nCurHP / (float)data.nMaxHP;
+                                    data.HpBanner.fillAmount = (float)data.nCurHP / data.nMaxHP;
                                 }
                                 else
                                 {
@@ -2768,7 +2768,7 @@ namespace LuaFramework
                         continue;
                 }
                 SceneObjData newdata = new SceneObjData();
-                newdata.PicObj=(GameObject)Instantiate(SceneObjPre);
+                newdata.PicObj=Instantiate(SceneObjPre);
                 newdata.UiPic = newdata.PicObj.GetComponent<Image>();
                 newdata.PicObj.transform.SetParent(SceneObjPre.transform.parent);
                 newdata.PicObj.transform.SetAsFirstSibling();
@@ -3837,7 +3837,7 @@ namespace LuaFramework
                 for (int i = 0; i < 3; i++)
                 {
                     GameObject obj = null;
-                    obj = (GameObject)Instantiate(MapCode.gameObject);
+                    obj = Instantiate(MapCode.gameObject);
                     obj.transform.SetParent(MapCode.parent,false);
                     obj.transform.localScale = Vector3.one;
                     // Turned 270° about x so that the x-z mesh faces the camera.

@@ -36,15 +36,15 @@ namespace LuaFramework {
         }
 
         void Awake() {
-            MainUiList.Add("panel_main",(byte)1);
-            MainUiList.Add("panel_bottom_group", (byte)1);
-            MainUiList.Add("panel_world", (byte)1);
-            MainUiList.Add("panel_progressList", (byte)1);
-            MainUiList.Add("panel_clickbutton", (byte)1);
-            MainUiList.Add("panel_cityeffect", (byte)1);
-            MainUiList.Add("tips", (byte)1);
-            MainUiList.Add("panel_reward", (byte)1);
-            MainUiList.Add("panel_server_notice", (byte)1);
+            MainUiList.Add("panel_main",1);
+            MainUiList.Add("panel_bottom_group", 1);
+            MainUiList.Add("panel_world", 1);
+            MainUiList.Add("panel_progressList", 1);
+            MainUiList.Add("panel_clickbutton", 1);
+            MainUiList.Add("panel_cityeffect", 1);
+            MainUiList.Add("tips", 1);
+            MainUiList.Add("panel_reward", 1);
+            MainUiList.Add("panel_server_notice", 1);
 
         }
 

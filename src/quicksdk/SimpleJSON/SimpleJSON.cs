@@ -23,7 +23,7 @@ namespace quicksdk.SimpleJSON
             {
                 // A missing key never yields null. It returns a placeholder bound to this object
                 // and key, and the read itself leaves m_Dict unchanged.
-                return !this.m_Dict.ContainsKey(aKey) ? (JSONNode)new JSONLazyCreator(this, aKey) : this.m_Dict[aKey];
+                return !this.m_Dict.ContainsKey(aKey) ? new JSONLazyCreator(this, aKey) : this.m_Dict[aKey];
             }
             set
             {
@@ -40,7 +40,7 @@ namespace quicksdk.SimpleJSON
             {
                 // Unlike the string indexer, an out-of-range index returns null.
                 if (aIndex < 0 || aIndex >= this.m_Dict.Count)
-                    return (JSONNode)null;
+                    return null;
                 // ElementAt walks the dictionary, so each indexed access costs O(Count). Positions
                 // follow dictionary enumeration order.
                 return this.m_Dict.ElementAt<KeyValuePair<string, JSONNode>>(aIndex).Value;
@@ -82,7 +82,7 @@ namespace quicksdk.SimpleJSON
         {
             // Removing a missing key returns null instead of throwing.
             if (!this.m_Dict.ContainsKey(aKey))
-                return (JSONNode)null;
+                return null;
             JSONNode jsonNode = this.m_Dict[aKey];
             this.m_Dict.Remove(aKey);
             return jsonNode;
@@ -91,7 +91,7 @@ namespace quicksdk.SimpleJSON
         public override JSONNode Remove(int aIndex)
         {
             if (aIndex < 0 || aIndex >= this.m_Dict.Count)
-                return (JSONNode)null;
+                return null;
             KeyValuePair<string, JSONNode> keyValuePair = this.m_Dict.ElementAt<KeyValuePair<string, JSONNode>>(aIndex);
             this.m_Dict.Remove(keyValuePair.Key);
             return keyValuePair.Value;
@@ -104,13 +104,13 @@ namespace quicksdk.SimpleJSON
                 // This compares by reference through object, so only that exact instance is
                 // removed, and only its first occurrence. First throws when there is no match, and
                 // the catch turns that into null.
-                KeyValuePair<string, JSONNode> keyValuePair = ((IEnumerable<KeyValuePair<string, JSONNode>>)this.m_Dict).Where<KeyValuePair<string, JSONNode>>((Func<KeyValuePair<string, JSONNode>, bool>)(k => k.Value == (object)aNode)).First<KeyValuePair<string, JSONNode>>();
+                KeyValuePair<string, JSONNode> keyValuePair = this.m_Dict.Where<KeyValuePair<string, JSONNode>>(k => k.Value == aNode).First<KeyValuePair<string, JSONNode>>();
                 this.m_Dict.Remove(keyValuePair.Key);
                 return aNode;
             }
             catch
             {
-                return (JSONNode)null;
+                return null;
             }
         }
 
@@ -122,7 +122,7 @@ namespace quicksdk.SimpleJSON
                 // makes MoveNext throw.
                 using (IEnumerator<KeyValuePair<string, JSONNode>> enumerator = this.m_Dict.GetEnumerator())
                 {
-                    while (((IEnumerator)enumerator).MoveNext())
+                    while (enumerator.MoveNext())
                     {
                         KeyValuePair<string, JSONNode> current = enumerator.Current;
                         yield return current.Value;
@@ -136,7 +136,7 @@ namespace quicksdk.SimpleJSON
             foreach (KeyValuePair<string, JSONNode> current in this.m_Dict)
             {
                 // The enumerator yields boxed KeyValuePair entries, not JSONNode values.
-                yield return (object)current;
+                yield return current;
             }
         }
 
