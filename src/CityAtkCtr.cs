@@ -703,7 +703,6 @@ public class CityAtkCtr : MonoBehaviour
 			tt.transform.SetParent(AnimaParent);
 			tt.transform.localPosition = MyownList[i].localPosition;
 			tt.transform.localScale = Vector3.one;
-			Atkstandanima scr = tt.GetComponent<Atkstandanima>();
 			tt.GetComponent<Atkstandanima>().StartOtherAnima();
 		}
 	}

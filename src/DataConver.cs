@@ -453,7 +453,6 @@ public static class DataConver
         // Clearing first means keys missing from the new script table do not survive from the
         // previous fill.
         hash.Clear();
-        Hashtable curTable = hash;
         LuaDictTable dictable = table.ToDictTable();
         IEnumerator<DictionaryEntry> it = dictable.GetEnumerator();
         // The table is released once its dictionary view exists; iteration then runs on the view,
@@ -466,11 +465,11 @@ public static class DataConver
             {
                 Hashtable tempTable = new Hashtable();
                 SetTable((LuaTable)keyValues.Value, ref tempTable);
-                curTable.Add(keyValues.Key, tempTable);
+                hash.Add(keyValues.Key, tempTable);
             }
             else
             {
-                curTable.Add(keyValues.Key, keyValues.Value);
+                hash.Add(keyValues.Key, keyValues.Value);
             }
 
         }

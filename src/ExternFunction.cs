@@ -26,7 +26,7 @@ public static class ExternFunction
             trans.localPosition = vtemp;
         }
 
-        bool bActive = fValue > -300 ? true : false;
+        bool bActive = fValue > -300;
         trans.gameObject.SetActive(bActive);
     }
 }

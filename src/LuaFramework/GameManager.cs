@@ -393,7 +393,6 @@ namespace LuaFramework
             }
             HideColor = new Color(0, 0, 0, 0);
             ShowColor = new Color(0, 0, 0, 1);
-            DateTime nowtime = DateTime.Now;
             GameObject versionobj = GameObject.Find("GUIRoot/Canvas1/GuiCamera1/Cover/loading/Text");
             if(versionobj != null)
             {
@@ -405,7 +404,7 @@ namespace LuaFramework
             }
             LoadSetting();
             GetAccountID();
-            bNewPlayer = (Util.GetInt("newplayer", 0) == 1 ? true : false);
+            bNewPlayer = Util.GetInt("newplayer", 0) == 1;
             if(bNewPlayer)
             {
                 Util.RemoveData("newplayer");
@@ -657,7 +656,6 @@ namespace LuaFramework
             string[] parr = sip.Split(',');
             if(parr.Length == 2)
             {
-                Transform ipt = Util.Get<Transform>(this.GUIRoot, "Canvas1/ip");
                 IpText.text = sip;
                 IpText.transform.parent.gameObject.SetActive(true);
                 Util.Log("获取serverip成功," + sip, true, false, "<color=#ffffff>");
@@ -1028,7 +1026,7 @@ namespace LuaFramework
             }
             DontDestroyOnLoad(gameObject);  //防止销毁自己
             DontDestroyOnLoad(this.GUIRoot);  //防止销毁自己
-            bUseSmallPic = (UnityEngine.SystemInfo.systemMemorySize <= 2048)?true:false;
+            bUseSmallPic = UnityEngine.SystemInfo.systemMemorySize <= 2048;
             if(this.mPhoneLevel == Phone_Performance_Level.LEVEL_MAX)
             {
                 SetPhoneLevel();
@@ -1204,8 +1202,8 @@ namespace LuaFramework
 
         private void LoadSetting()
         {
-            bMusicON = (Util.GetInt(SettingType.set_music.ToString(), 1) == 1 ? true : false);
-            this.bSoundON = (Util.GetInt(SettingType.set_sound.ToString(), 1) == 1 ? true : false);
+            bMusicON = Util.GetInt(SettingType.set_music.ToString(), 1) == 1;
+            this.bSoundON = Util.GetInt(SettingType.set_sound.ToString(), 1) == 1;
             if(Util.HasKey(SettingType.set_phonelv.ToString()))
             {
                 this.mPhoneLevel = (Phone_Performance_Level)Util.GetInt(SettingType.set_phonelv.ToString(), 1);
@@ -1598,7 +1596,6 @@ namespace LuaFramework
         }
 
         private int nFocus = 0;
-        private static Dictionary<string, int> iw;
 
         void Update()
         {

@@ -149,8 +149,7 @@ namespace quicksdk.SimpleJSON
                 // So the separator goes only between entries.
                 if (str.Length > 2)
                     str += ", ";
-                string s = str;
-                str = s + "\"" + JSONNode.Escape(keyValuePair.Key) + "\":" + keyValuePair.Value.ToString();
+                str += "\"" + JSONNode.Escape(keyValuePair.Key) + "\":" + keyValuePair.Value.ToString();
             }
             return str + "}";
         }
@@ -164,9 +163,7 @@ namespace quicksdk.SimpleJSON
                 // first entry.
                 if (str.Length > 3)
                     str += ", ";
-                string str1 = str + "\n" + aPrefix + "   ";
-                string str2 = str1;
-                str = str2 + "\"" + JSONNode.Escape(keyValuePair.Key) + "\" : " + keyValuePair.Value.ToString(aPrefix + "   ");
+                str += "\n" + aPrefix + "   \"" + JSONNode.Escape(keyValuePair.Key) + "\" : " + keyValuePair.Value.ToString(aPrefix + "   ");
             }
             return str + "\n" + aPrefix + "}";
         }
