@@ -903,7 +903,7 @@ namespace LuaFramework
 
         public void SetPhoneLevel(int nLV)
         {
-            if(nLV < 1 || nLV >= 4)
+            if(nLV < (int)Phone_Performance_Level.LEVEL_512M || nLV >= (int)Phone_Performance_Level.LEVEL_MAX)
             {
                 return;
             }
@@ -1605,7 +1605,7 @@ namespace LuaFramework
             }
             if(Input.GetMouseButtonDown(0))
             {
-                if(this.GetGameState() == 9 && UICam != null)
+                if(this.GetGameState() == (int)GameState.City && UICam != null)
                 {
                     Util.CallGlobalMethod("ClickButtonEffect", UICam.ScreenToWorldPoint(Input.mousePosition));
                 }
@@ -1685,7 +1685,7 @@ namespace LuaFramework
             {
                 TalkingDataGA.OnEnd();
             }
-            if(AppConst.nLoginType > 1)
+            if(AppConst.nLoginType > (int)SDK_Type.BINDTYPE_YIJIE)
             {
                 SDKMager.ExitGame();
             }

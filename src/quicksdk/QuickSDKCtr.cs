@@ -90,7 +90,7 @@ public class QuickSDKCtr : ChannelSDK {
             return;
         }
 
-        instance.pay(CreateOrderInfo(fPrice,sdkpackageId,count,strPackageName),CreateRoleData(citymager.GetBuildLV(10)));
+        instance.pay(CreateOrderInfo(fPrice,sdkpackageId,count,strPackageName),CreateRoleData(citymager.GetBuildLV((int)SpecialBuild.FightTown)));
     }
 
     /**
@@ -240,7 +240,7 @@ public class QuickSDKCtr : ChannelSDK {
             Util.Log("SDK is not init", true);
             return;
         }
-        instance.enterGame(CreateRoleData(citymager.GetBuildLV(10)));
+        instance.enterGame(CreateRoleData(citymager.GetBuildLV((int)SpecialBuild.FightTown)));
     }
 }
 
