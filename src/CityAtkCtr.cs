@@ -156,24 +156,24 @@ public class CityAtkCtr : MonoBehaviour
 		// index picks from both.
 		for(int i=0; i<tran.childCount; i++)
 		{
-			Transform tt = tran.FindChild(i.ToString());
-			EndList.Add(tt);
+			Transform child = tran.FindChild(i.ToString());
+			EndList.Add(child);
 		}
 		
 		tran = Util.Get<Transform>(this.transform, "begin");
 		
 		for(int i=0; i<tran.childCount; i++)
 		{
-			Transform tt = tran.FindChild(i.ToString());
-			BeginList.Add(tt);
+			Transform child = tran.FindChild(i.ToString());
+			BeginList.Add(child);
 		}
 		
 		tran = Util.Get<Transform>(this.transform, "Myown");
 		
 		for(int i=0; i<tran.childCount; i++)
 		{
-			Transform tt = tran.FindChild(i.ToString());
-			MyownList.Add(tt);
+			Transform child = tran.FindChild(i.ToString());
+			MyownList.Add(child);
 		}
 	}
 	
@@ -290,9 +290,9 @@ public class CityAtkCtr : MonoBehaviour
 		Bow1.transform.SetParent(this.gameObject.transform);
 		Bow1.transform.localPosition = Vector3.zero;
 		Bow1.transform.localScale = Vector3.one;
-		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6738");
+		object[] obj = Util.CallGlobalMethod("GetStringbyID", "T_6738");
 		msgcall = TalkOfOne;
-		string talkstr = (string)Str[0];
+		string talkstr = (string)obj[0];
 		msgObj.SetActive(true);
 		// Every step repeats this sequence: the text box starts off-screen at y -1000 and the
 		// portrait at x 500. The portrait slides in over 0.2s, then the box rises to y -488 after
@@ -336,9 +336,9 @@ public class CityAtkCtr : MonoBehaviour
 		gamemager.ShowBeAtkAnima(show);
 		
 		yield return new WaitForSeconds(2f);
-		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6739");
+		object[] obj = Util.CallGlobalMethod("GetStringbyID", "T_6739");
 		msgcall = TalkOfTwo;
-		string talkstr = (string)Str[0];
+		string talkstr = (string)obj[0];
 		msgObj.SetActive(true);
 		MsgText.SetText(talkstr, "", 0.2f, 0.01f, null, msgcall, 0.3f);
 		msgtextobj.transform.localPosition = new Vector3(0f,-1000f,0f);
@@ -371,9 +371,9 @@ public class CityAtkCtr : MonoBehaviour
 		
 		yield return new WaitForSeconds(2f);
 
-		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6740");
+		object[] obj = Util.CallGlobalMethod("GetStringbyID", "T_6740");
 		msgcall = TalkOfThree;
-		string talkstr = (string)Str[0];
+		string talkstr = (string)obj[0];
 		msgObj.SetActive(true);
 		MsgText.SetText(talkstr, "", 0.2f, 0.01f, null, msgcall, 0.3f);
 		msgtextobj.transform.localPosition = new Vector3(0f,-1000f,0f);
@@ -425,9 +425,9 @@ public class CityAtkCtr : MonoBehaviour
 		
 		yield return new WaitForSeconds(2f);
 		
-		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6741");
+		object[] obj = Util.CallGlobalMethod("GetStringbyID", "T_6741");
 		msgcall = TalkOfFour;
-		string talkstr = (string)Str[0];
+		string talkstr = (string)obj[0];
 		msgObj.SetActive(true);
 		MsgText.SetText(talkstr, "", 0.2f, 0.01f, null, msgcall, 0.3f);
 		msgtextobj.transform.localPosition = new Vector3(0f,-1000f,0f);
@@ -479,9 +479,9 @@ public class CityAtkCtr : MonoBehaviour
 		Corpse_two.SetActive(true);
 		
 		yield return new WaitForSeconds(1f);
-		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6742");
+		object[] obj = Util.CallGlobalMethod("GetStringbyID", "T_6742");
 		msgcall = TalkofFive;
-		string talkstr = (string)Str[0];
+		string talkstr = (string)obj[0];
 		msgObj.SetActive(true);
 		MsgText.SetText(talkstr, "", 0.2f, 0.01f, null, msgcall, 0.3f);
 		msgtextobj.transform.localPosition = new Vector3(0f,-1000f,0f);
@@ -525,9 +525,9 @@ public class CityAtkCtr : MonoBehaviour
 		Util.CallMethod("audio", "playsound", "xinshou_neicheng_action1");
 		
 		//播放文字
-		object[] Str = Util.CallGlobalMethod("GetStringbyID", "T_6743");
+		object[] obj = Util.CallGlobalMethod("GetStringbyID", "T_6743");
 		msgcall = TalkOfZero;
-		string talkstr = (string)Str[0];
+		string talkstr = (string)obj[0];
 		msgObj.SetActive(true);
 		MsgText.SetText(talkstr, "", 0.2f, 0.01f, null, msgcall, 0.3f);
 		msgtextobj.transform.localPosition = new Vector3(0f,-1000f,0f);
@@ -632,12 +632,12 @@ public class CityAtkCtr : MonoBehaviour
 			// The last slot is overwritten for each soldier, so each WalkPath gets its own copy of
 			// the array below.
 			AnimaPath1[AnimaPath1.Length-1] = AnimaPath2[i];
-			GameObject tt = GameObject.Instantiate(Animapre);
-			tt.SetActive(true);
-			tt.transform.SetParent(AnimaParent);
-			tt.transform.localPosition = Vector3.zero;
-			tt.transform.localScale = Vector3.one;
-			MoveAnima scr = tt.GetComponent<MoveAnima>();
+			GameObject go = GameObject.Instantiate(Animapre);
+			go.SetActive(true);
+			go.transform.SetParent(AnimaParent);
+			go.transform.localPosition = Vector3.zero;
+			go.transform.localScale = Vector3.one;
+			MoveAnima scr = go.GetComponent<MoveAnima>();
 			scr.nLoopType = 3;
 			scr.fSpeed = 120f;
 			
@@ -656,13 +656,13 @@ public class CityAtkCtr : MonoBehaviour
 	
 	void CreateAnima()
 	{
-		GameObject tt = GameObject.Instantiate(Animapre);
-		tt.SetActive(true);
-		tt.transform.SetParent(AnimaParent);
-		tt.transform.localPosition = Vector3.zero;
-		tt.transform.localScale = Vector3.one;
+		GameObject go = GameObject.Instantiate(Animapre);
+		go.SetActive(true);
+		go.transform.SetParent(AnimaParent);
+		go.transform.localPosition = Vector3.zero;
+		go.transform.localScale = Vector3.one;
 		
-		MoveAnima scr = tt.GetComponent<MoveAnima>();
+		MoveAnima scr = go.GetComponent<MoveAnima>();
 		
 		// Range(0, 2) with ints returns 0 or 1, so the clamp on the next line never changes the
 		// value.
@@ -691,19 +691,19 @@ public class CityAtkCtr : MonoBehaviour
 		scr.StartAnima();
 		
 		
-		AnimaList.Add(tt);
+		AnimaList.Add(go);
 	}
 	
 	void CreatOtherAnima()
 	{
 		for(int i=0; i<MyownList.Count; i++)
 		{
-			GameObject tt = GameObject.Instantiate(Animaown);
-			tt.SetActive(true);
-			tt.transform.SetParent(AnimaParent);
-			tt.transform.localPosition = MyownList[i].localPosition;
-			tt.transform.localScale = Vector3.one;
-			tt.GetComponent<Atkstandanima>().StartOtherAnima();
+			GameObject go = GameObject.Instantiate(Animaown);
+			go.SetActive(true);
+			go.transform.SetParent(AnimaParent);
+			go.transform.localPosition = MyownList[i].localPosition;
+			go.transform.localScale = Vector3.one;
+			go.GetComponent<Atkstandanima>().StartOtherAnima();
 		}
 	}
 }

@@ -111,8 +111,8 @@ public static class DataConver
         ToLua.CheckArgsCount(L, 2);
         int nx = (int)LuaDLL.luaL_checknumber(L, 1);
         int ny = (int)LuaDLL.luaL_checknumber(L, 2);
-        CacheManager gameManager = Appinstance.GetManager<CacheManager>("CacheManager");
-        gameManager.RemoveDataByPos(nx, ny);
+        CacheManager cacheManager = Appinstance.GetManager<CacheManager>("CacheManager");
+        cacheManager.RemoveDataByPos(nx, ny);
         return 1;
     }
 
@@ -733,17 +733,17 @@ public static class DataConver
         object singleObj = luastate.CheckObject(1, typeof(GameObject), out errorInfo);
         // Lookup failures are reported through errorInfo, not raised; a null object or an unknown
         // type makes the call do nothing.
-        string componetName = luastate.CheckString(2, out errorInfo);
+        string componentName = luastate.CheckString(2, out errorInfo);
 
         // Type.GetType resolves a bare name only for types in the calling assembly or mscorlib;
         // other types need an assembly-qualified name.
-        Type npcType = Type.GetType(componetName);
-        if (singleObj != null && npcType != null)
+        Type componentType = Type.GetType(componentName);
+        if (singleObj != null && componentType != null)
         {
-            GameObject cached = singleObj as GameObject;
-            if (cached != null && cached.GetComponent(componetName) == null)
+            GameObject go = singleObj as GameObject;
+            if (go != null && go.GetComponent(componentName) == null)
             {
-                cached.AddComponent(npcType);
+                go.AddComponent(componentType);
             }
         }
         return 1;

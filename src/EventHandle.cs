@@ -4,7 +4,7 @@ using LuaFramework;
 
 public class EventHandle : QuickSDKListener {
 
-    private SDKManager SDKAger;
+    private SDKManager SDKMager;
     private QuickSDKCtr MySDKCtr;
 	void Start () {
 
@@ -13,7 +13,7 @@ public class EventHandle : QuickSDKListener {
 
     public void SetSDKManager(SDKManager scr,QuickSDKCtr scr1)
     {
-        SDKAger = scr;
+        SDKMager = scr;
         MySDKCtr = scr1;
     }
 

@@ -313,7 +313,7 @@ public class NoviceGuideCtr : MonoBehaviour
             vSize.x = 256f;
             vSize.y = 256f;
             ChangeUIParent(true, SrcTrans);
-        }, fTextDeLay);
+        }, fTownTextDelay);
     }
     public void ResumeCity()
     {
@@ -773,7 +773,7 @@ public class NoviceGuideCtr : MonoBehaviour
         // to the next step.
         strLastText = strLastInfo;
         strTextIcon = strIcon;
-        fTextDealy = fDelay;
+        fBtnTextDelay = fDelay;
         TransArray = TextTrans;
         CoverObj.SetActive(true);
         fWaitToNext = fToNext;
@@ -796,11 +796,11 @@ public class NoviceGuideCtr : MonoBehaviour
         }
     }
     string strTextIcon;
-    float fTextDealy;
+    float fBtnTextDelay;
     string strTextinfo;
     string strHeadIcon;
     float fTextPos;
-    float fTextDeLay;
+    float fTownTextDelay;
     Transform[] TransArray;
     public void HideMsg()
     {
@@ -856,7 +856,7 @@ public class NoviceGuideCtr : MonoBehaviour
         strTextinfo = strinfo;
         strHeadIcon = strIcon;
         fTextPos = fpos;
-        fTextDeLay = fDelay;
+        fTownTextDelay = fDelay;
     }
     public void SetFightTownValue(bool bValue)
     {

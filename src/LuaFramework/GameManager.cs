@@ -43,7 +43,7 @@ namespace LuaFramework
         private StringBuilder strBuild = new StringBuilder();
         private LocalMsgBox msgbox;
         private string strAccount = string.Empty;
-        private Transform canvas3trans;
+        private Transform canvas2trans;
         private Transform up;
         private Image down;
         private Transform UIParent;
@@ -148,11 +148,11 @@ namespace LuaFramework
         {
             get
             {
-                if(this.canvas3trans == null)
+                if(this.canvas2trans == null)
                 {
-                    this.canvas3trans = Util.Get<Transform>(this.GUIRoot, "Canvas2");
+                    this.canvas2trans = Util.Get<Transform>(this.GUIRoot, "Canvas2");
                 }
-                return this.canvas3trans;
+                return this.canvas2trans;
             }
         }
 
@@ -435,11 +435,11 @@ namespace LuaFramework
                 else
                 {
                     citymager.StartAllAnima();
-                    StartCoroutine("Useef");
+                    StartCoroutine("WaitToCloseRepairClick");
                 }
             }
         }
-        IEnumerator Useef()
+        IEnumerator WaitToCloseRepairClick()
         {
             yield return new WaitForSeconds(1);
             Util.CallMethod("panel_cityeffect", "CloseRepairClick");
@@ -454,10 +454,10 @@ namespace LuaFramework
         }
 
 
-        public void SetGraphicEnable(bool bVlaue)
+        public void SetGraphicEnable(bool bValue)
         {
-            RayCasterScr.enabled = bVlaue;
-            if(bVlaue)
+            RayCasterScr.enabled = bValue;
+            if(bValue)
             {
                 Canvascr.worldCamera = this.SceneCamera;
             }
@@ -1414,10 +1414,10 @@ namespace LuaFramework
                 string eventName = hash["eventName"].ToString();
                 Dictionary<string, string> dichash = new Dictionary<string, string>();
                 Hashtable paramhash = (Hashtable)hash["params"];
-                IDictionaryEnumerator wring = paramhash.GetEnumerator();
-                while(wring.MoveNext())
+                IDictionaryEnumerator it = paramhash.GetEnumerator();
+                while(it.MoveNext())
                 {
-                    dichash[wring.Key.ToString()] = wring.Value.ToString();
+                    dichash[it.Key.ToString()] = it.Value.ToString();
                 }
             }
         }

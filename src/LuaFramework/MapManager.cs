@@ -436,10 +436,10 @@ namespace LuaFramework
             {
                 MoveCityPre = Resources.Load("Move_City") as GameObject;
             }
-            GameObject oj = GameObject.Instantiate(MoveCityPre);
-            oj.transform.SetParent(BuildPre.transform.parent);
-            oj.transform.position = vMeWorldPos;
-            Destroy(oj, 5f);
+            GameObject obj = GameObject.Instantiate(MoveCityPre);
+            obj.transform.SetParent(BuildPre.transform.parent);
+            obj.transform.position = vMeWorldPos;
+            Destroy(obj, 5f);
         }
         private bool bShowLand = false;
         /// <summary>
@@ -457,9 +457,9 @@ namespace LuaFramework
                     {
                         if (LandNameList[i].text == null)
                         {
-                            GameObject oj = GameObject.Instantiate(LandNamePre);
-                            oj.transform.SetParent(LandNamePre.transform.parent);
-                            LandNameList[i].text = oj.GetComponent<TextMesh>();
+                            GameObject obj = GameObject.Instantiate(LandNamePre);
+                            obj.transform.SetParent(LandNamePre.transform.parent);
+                            LandNameList[i].text = obj.GetComponent<TextMesh>();
                         }
                         LandNameList[i].text.text = LandNameList[i].strName;
                         LandNameList[i].text.transform.localPosition = LandNameList[i].vPos;
@@ -490,10 +490,10 @@ namespace LuaFramework
             {
                 MoveCityPre = Resources.Load("Move_City") as GameObject;
             }
-            GameObject oj = GameObject.Instantiate(MoveCityPre);
-            oj.transform.SetParent(BuildPre.transform.parent);
-            oj.transform.position = MathScr.CacluateVectorByBuild(nPosX, nPosY, 144f, 71.111115f, vOrignalPos);
-            Destroy(oj, 5f);
+            GameObject obj = GameObject.Instantiate(MoveCityPre);
+            obj.transform.SetParent(BuildPre.transform.parent);
+            obj.transform.position = MathScr.CacluateVectorByBuild(nPosX, nPosY, 144f, 71.111115f, vOrignalPos);
+            Destroy(obj, 5f);
         }
         private Image selobj;
         private Vector3 vMeWorldPos;
@@ -554,8 +554,8 @@ namespace LuaFramework
                     // Every asset except WorldMap_UV is base64 text and is decoded to bytes.
                     if (map[i].name != "WorldMap_UV")
                     {
-                        string m_StrResults = System.Text.Encoding.UTF8.GetString(map[i].bytes);
-                        bDataByte = System.Convert.FromBase64String(m_StrResults);
+                        string strResults = System.Text.Encoding.UTF8.GetString(map[i].bytes);
+                        bDataByte = System.Convert.FromBase64String(strResults);
                     }
                     if (localmapdata.ContainsKey(map[i].name))
                     {
@@ -645,20 +645,20 @@ namespace LuaFramework
             {
                 VerColList.Add(nIndex, col);
             }
-            Vector2[] Uvpli=new Vector2[6];
-            Uvpli[0]=UV1;
-            Uvpli[1]=UV2;
-            Uvpli[2]=UV3;
-            Uvpli[3]=UV4;
-            Uvpli[4]=UV5;
-            Uvpli[5]=UV6;
+            Vector2[] UVArray=new Vector2[6];
+            UVArray[0]=UV1;
+            UVArray[1]=UV2;
+            UVArray[2]=UV3;
+            UVArray[3]=UV4;
+            UVArray[4]=UV5;
+            UVArray[5]=UV6;
             if (LineUVList.ContainsKey(nIndex))
             {
-                LineUVList[nIndex] = Uvpli;
+                LineUVList[nIndex] = UVArray;
             }
             else
             {
-                LineUVList.Add(nIndex, Uvpli);
+                LineUVList.Add(nIndex, UVArray);
             }
         }
         public void SetMeshVerColor(MeshFilter MeshTrans,MeshFilter LineTrans,MeshFilter BackTrans)
@@ -3007,11 +3007,11 @@ namespace LuaFramework
         /// </summary>
         public void SetCurUV(byte nUVIndex, byte nType = 0)
         {
-            Vector2[] pv=GetUVArrayByIndex(nUVIndex);
+            Vector2[] vTileUV=GetUVArrayByIndex(nUVIndex);
             nUvIndex = nUVIndex;
             int[] nTypeList = new int[4];
             MathScr.PareseRecordNumToIndex(nType, ref nTypeList);
-            MathScr.SetUVByIndex(pv, nTypeList, ref vCurUV);
+            MathScr.SetUVByIndex(vTileUV, nTypeList, ref vCurUV);
             nUvType = nType;
         }
         public Vector2[] GetUVArrayByIndex(int nIndex)
@@ -3481,8 +3481,8 @@ namespace LuaFramework
             }
             if (bAutoMove)
             {
-                float fifl=(Time.time-fAutoStartTime);
-                fAutoMoveValue = fifl/ fAutoMoveTime;
+                float fPassTime=(Time.time-fAutoStartTime);
+                fAutoMoveValue = fPassTime/ fAutoMoveTime;
                 // At the end of a tween it snaps to the destination, applies the final zoom and
                 // always sends the view position.
                 if (fAutoMoveValue > 1f)
@@ -3528,8 +3528,8 @@ namespace LuaFramework
             }
             else if (bMovelerp)
             {
-                float fifl = (Time.time - fAutoStartTime);
-                fAutoMoveValue = fifl / fAutoMoveTime;
+                float fPassTime = (Time.time - fAutoStartTime);
+                fAutoMoveValue = fPassTime / fAutoMoveTime;
                 if (fAutoMoveValue > 1f)
                 {
                     bMovelerp = false;
@@ -3559,8 +3559,8 @@ namespace LuaFramework
             }
             else if (bScale)
             {
-                float fifl = (Time.time - fAutoStartTime);
-                fAutoMoveValue = fifl / fAutoMoveTime;
+                float fPassTime = (Time.time - fAutoStartTime);
+                fAutoMoveValue = fPassTime / fAutoMoveTime;
                 if (fAutoMoveValue > 1f)
                 {
                     bScale = false;
@@ -3650,8 +3650,8 @@ namespace LuaFramework
                 TextAsset map = ab.LoadAsset<TextAsset>("WorldMap" + nIndex);
                 if (map != null)
                 {
-                    string m_StrResults = System.Text.Encoding.UTF8.GetString(map.bytes);
-                    byte[] bDataByte = System.Convert.FromBase64String(m_StrResults);
+                    string strResults = System.Text.Encoding.UTF8.GetString(map.bytes);
+                    byte[] bDataByte = System.Convert.FromBase64String(strResults);
                     List<byte[]> nDatalist = new List<byte[]>();
                     int nMaxNode = nNodeX*nNodeY;
                     for (int i = 0; i < bDataByte.Length;)

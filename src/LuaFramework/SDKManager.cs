@@ -282,11 +282,11 @@ namespace LuaFramework
             try
             {
                 Util.Log("InputH is " + strValue, true, false, "<color=#ffffff>");
-                float nValue = 0.0f;
+                float fValue = 0.0f;
                 // float.TryParse uses the current culture and leaves 0 on failure, so unparseable
                 // input sends 0 to the chat panel.
-                float.TryParse(strValue, out nValue);
-                Util.CallMethod("panel_chat", "setinputh", nValue);
+                float.TryParse(strValue, out fValue);
+                Util.CallMethod("panel_chat", "setinputh", fValue);
             }
             catch (Exception ex)
             {
