@@ -122,7 +122,7 @@ public class NoviceGuideCtr : MonoBehaviour
         }
         else
         {
-            GuildEvent();
+            GuideEvent();
         }
     }
 
@@ -146,9 +146,6 @@ public class NoviceGuideCtr : MonoBehaviour
 
         MsgObj.SetActive(true);
         HeadIcon.gameObject.SetActive(true);
-        Vector3 v = MsgObj.transform.localPosition;
-
-        MsgObj.transform.localPosition = v;
         FingerObj.gameObject.SetActive(false);
         FingerObj.transform.localPosition = new Vector3(34, fPos, 0);
         FingerObj.transform.SetAsLastSibling();
@@ -249,7 +246,7 @@ public class NoviceGuideCtr : MonoBehaviour
         BtnKuang.anchorMin = new Vector2(0.5f, 0.5f);
         BtnKuang.anchorMax = new Vector2(0.5f, 0.5f);
         BtnKuang.pivot = new Vector2(0.5f, 0.5f);
-        BtnKuang.localPosition = Vector3.zero; ;
+        BtnKuang.localPosition = Vector3.zero;
         BtnKuang.transform.SetAsLastSibling();
         BtnKuang.gameObject.SetActive(true);
         BtnKuang.sizeDelta = new Vector2(256, 256);
@@ -304,9 +301,9 @@ public class NoviceGuideCtr : MonoBehaviour
                         HeadIcon.gameObject.SetActive(false);
                     });
 
-                    Image t = Util.Get<Image>(SrcTrans[i], "Build");
-                    t.raycastTarget = true;
-                    btn.targetGraphic = t;
+                    Image buildImage = Util.Get<Image>(SrcTrans[i], "Build");
+                    buildImage.raycastTarget = true;
+                    btn.targetGraphic = buildImage;
                 }
             }
             // The frame size must be set before ChangeUIParent, which reads vSize.
@@ -330,11 +327,11 @@ public class NoviceGuideCtr : MonoBehaviour
             // This uses the same restore order as ResumeUI. It also turns off the Build image
             // raycast and removes the Button component on the target.
             act.ActTrans.SetParent(act.OrignalParent);
-            Image b = Util.Get<Image>(act.ActTrans, "Build");
+            Image buildImage = Util.Get<Image>(act.ActTrans, "Build");
 
-            if (b != null)
+            if (buildImage != null)
             {
-                b.raycastTarget = false;
+                buildImage.raycastTarget = false;
             }
             act.ActTrans.SetSiblingIndex(act.nDepth);
             act.ActTrans.localPosition = act.vOrignalPos;
@@ -477,7 +474,7 @@ public class NoviceGuideCtr : MonoBehaviour
         slider.normalizedValue = nCurNum / slider.maxValue;
     }
 
-    int nGuildType = 0;
+    int nGuideType = 0;
     float fStartTime;
     float fDelayTime;
     void SliderValueChange(float fValue)
@@ -499,7 +496,7 @@ public class NoviceGuideCtr : MonoBehaviour
             return;
         }
         Init();
-        nGuildType = 3;
+        nGuideType = 3;
         fDelayTime = fTime;
         fStartTime = Time.time;
         slider.onValueChanged.AddListener(SliderValueChange);
@@ -511,7 +508,7 @@ public class NoviceGuideCtr : MonoBehaviour
         {
             return;
         }
-        nGuildType = 0;
+        nGuideType = 0;
         fDelayTime = 0f;
         silder.onValueChanged.RemoveListener(SliderValueChange);
         luafunc = 0;
@@ -607,7 +604,7 @@ public class NoviceGuideCtr : MonoBehaviour
             return;
         }
         Init();
-        nGuildType = 2;
+        nGuideType = 2;
         fStartTime = Time.time;
         fDelayTime = fTime;
         inputui.onValueChanged.AddListener(InputValueChange);
@@ -619,7 +616,7 @@ public class NoviceGuideCtr : MonoBehaviour
         {
             return;
         }
-        nGuildType = 0;
+        nGuideType = 0;
         fDelayTime = 0f;
         inputui.onValueChanged.RemoveListener(InputValueChange);
         luafunc = 0;
@@ -652,7 +649,7 @@ public class NoviceGuideCtr : MonoBehaviour
                 CoverBox.enabled = true;
                 break;
         }
-        SetInfo(fpos, strIcon, strInfo, strTalker, GuildEvent, fDelay);
+        SetInfo(fpos, strIcon, strInfo, strTalker, GuideEvent, fDelay);
     }
 
 
@@ -660,7 +657,7 @@ public class NoviceGuideCtr : MonoBehaviour
     {
         luafunc = 0;
         ResumeUI();
-        nGuildType = 0;
+        nGuideType = 0;
         fDelayTime = 0f;
         MsgObj.SetActive(false);
         FingerObj.gameObject.SetActive(false);
@@ -684,7 +681,7 @@ public class NoviceGuideCtr : MonoBehaviour
         {
             // With text, the target is not framed; closing the message only fires the Lua
             // callback.
-            SetInfo(fpos, string.Empty, strInfo, string.Empty, GuildEvent);
+            SetInfo(fpos, string.Empty, strInfo, string.Empty, GuideEvent);
         }
     }
     public void ShowConverObjByType(int nType)
@@ -753,7 +750,7 @@ public class NoviceGuideCtr : MonoBehaviour
         // it is reparented.
         iTween.Stop(TextTrans[0].gameObject);
 
-        nGuildType = 1;
+        nGuideType = 1;
         fStartTime = Time.time;
         fDelayTime = fTime;
         vSize.x = fw;
@@ -762,7 +759,7 @@ public class NoviceGuideCtr : MonoBehaviour
 
         if (btn != null)
         {
-            btn.onClick.AddListener(GuildEvent);
+            btn.onClick.AddListener(GuideEvent);
         }
 
 
@@ -814,11 +811,11 @@ public class NoviceGuideCtr : MonoBehaviour
 
     public void RemoveBtnListener(Button btn)
     {
-        nGuildType = 0;
+        nGuideType = 0;
         fDelayTime = 0f;
         if (btn != null)
         {
-            btn.onClick.RemoveListener(GuildEvent);
+            btn.onClick.RemoveListener(GuideEvent);
         }
 
         luafunc = 0;
@@ -868,7 +865,7 @@ public class NoviceGuideCtr : MonoBehaviour
         bFightToTown = false;
     }
 
-    void GuildEvent()
+    void GuideEvent()
     {
         if (luafunc == 0)
         {
@@ -889,13 +886,13 @@ public class NoviceGuideCtr : MonoBehaviour
     {
         // Step timeout for type 1 (button), 2 (input field) and 3 (slider). A zero fDelayTime
         // disables it, and both fields are reset after it fires so it runs only once.
-        if (nGuildType > 0 && fDelayTime > 0f && Time.time - fStartTime > fDelayTime)
+        if (nGuideType > 0 && fDelayTime > 0f && Time.time - fStartTime > fDelayTime)
         {
-            switch (nGuildType)
+            switch (nGuideType)
             {
                 case 1:
-                    GuildEvent();                              //自动点击引导的按钮
-                    // GuildEvent has already cleared luafunc, so a GuildEvent listener on this
+                    GuideEvent();                              //自动点击引导的按钮
+                    // GuideEvent has already cleared luafunc, so a GuideEvent listener on this
                     // button does not call Lua a second time.
                     if (ActBtn != null)
                     {
@@ -911,7 +908,7 @@ public class NoviceGuideCtr : MonoBehaviour
                     break;
             }
 
-            nGuildType = 0;
+            nGuideType = 0;
             fDelayTime = 0f;
         }
 
@@ -990,7 +987,7 @@ public class NoviceGuideCtr : MonoBehaviour
     {
         if(ActBtn != null)
         {
-            ActBtn.onClick.RemoveListener(GuildEvent);
+            ActBtn.onClick.RemoveListener(GuideEvent);
         }
         CoverObj.SetActive(false);
         ResumeUI();
