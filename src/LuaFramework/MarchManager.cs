@@ -409,7 +409,7 @@ namespace LuaFramework {
             if (CameraRect != null)
             {
                 CameraRect[0].x = -360 / fMapScale* fOffset;
-                CameraRect[0].y = 640 / fMapScale * fOffset; ;
+                CameraRect[0].y = 640 / fMapScale * fOffset;
                 CameraRect[1].x = 360 / fMapScale * fOffset;
                 CameraRect[1].y = 640 / fMapScale * fOffset; 
                 CameraRect[2].x = 360 / fMapScale * fOffset;
@@ -424,7 +424,7 @@ namespace LuaFramework {
             return gamemager.GetCurServerTime();
         }
 
-        public Boolean IsMe(long nID)
+        public bool IsMe(long nID)
         {
             return gamemager.IsMe(nID);
         }
@@ -691,20 +691,20 @@ namespace LuaFramework {
 
                         if (gamemager.IsMe(nOwnId))
                         {
-                            int nBindID2 = Convert.ToInt32(data["march_bindid"]);
-                            WarData dataimg = Warmager.GetWarData(nBindID2);
-                            if (dataimg != null)
+                            int nMarchBindID = Convert.ToInt32(data["march_bindid"]);
+                            WarData warData = Warmager.GetWarData(nMarchBindID);
+                            if (warData != null)
                             {
-                                dataimg.CurData.StartTime = Convert.ToInt64(data["prog_start"]);
-                                dataimg.CurData.EndTime = Convert.ToInt64(data["prog_end"]);
-                                dataimg.CurData.nMarchType = nType;
-                                dataimg.CurData.nDestX = nDx;
-                                dataimg.CurData.nDestY = nDy;
-                                dataimg.CurData.nSrcX = nSx;
-                                dataimg.CurData.nSrcY = nSy;
-                                dataimg.CurData.vSrcPos = MathScr.CacluateVectorByBuild(nSx, nSy, 144, 71.111115f, mapManager.GetOrignalPos()); ;
-                                dataimg.CurData.vDestPos = MathScr.CacluateVectorByBuild(nDx, nDy, 144, 71.111115f, mapManager.GetOrignalPos()); ;
-                                dataimg.bBattle = false;
+                                warData.CurData.StartTime = Convert.ToInt64(data["prog_start"]);
+                                warData.CurData.EndTime = Convert.ToInt64(data["prog_end"]);
+                                warData.CurData.nMarchType = nType;
+                                warData.CurData.nDestX = nDx;
+                                warData.CurData.nDestY = nDy;
+                                warData.CurData.nSrcX = nSx;
+                                warData.CurData.nSrcY = nSy;
+                                warData.CurData.vSrcPos = MathScr.CacluateVectorByBuild(nSx, nSy, 144, 71.111115f, mapManager.GetOrignalPos());
+                                warData.CurData.vDestPos = MathScr.CacluateVectorByBuild(nDx, nDy, 144, 71.111115f, mapManager.GetOrignalPos());
+                                warData.bBattle = false;
                                 continue;
                             }
                         }
