@@ -1729,9 +1729,9 @@ namespace LuaFramework
                         // Territory tint is drawn at alpha 0.35 over the ground.
                         col.a = 0.35f;
                     }
-                    LandNameData nData = GetLandName();
-                    nData.strName = localdata.strLandabbr;
-                    nData.vPos = vCurPos;
+                    LandNameData landData = GetLandName();
+                    landData.strName = localdata.strLandabbr;
+                    landData.vPos = vCurPos;
                     if (localdata.nX == 17 && localdata.nY == 53)
                     {
                         Util.Log("232", true, false, "<color=#ffffff>");
@@ -2216,15 +2216,15 @@ namespace LuaFramework
             int nCurCenterIndex_Y = nCenterY - 1;
             // Centre of the top-left window piece. For example, with origin x -3600 and centre
             // column 5, it is -3600 + 4*720 + 360 = -360.
-            float ntempX = vOrignalPos.x + nCurCenterIndex_X * 720f + 360f;
-            float ntempY = vOrignalPos.y - nCurCenterIndex_Y * 1280f - 640f;
+            float fTempX = vOrignalPos.x + nCurCenterIndex_X * 720f + 360f;
+            float fTempY = vOrignalPos.y - nCurCenterIndex_Y * 1280f - 640f;
              for (int n = 0; n < 3; n++)
                     {
                         for (int i = 0; i < 3; i++)
                         {
                             MapArray[n*3+i].nX = nCurCenterIndex_X + i;
                             MapArray[n * 3 + i].nY = nCurCenterIndex_Y + n;
-                            MapArray[n*3+i].MapTrans.localPosition = new Vector3(ntempX + i * 720f, ntempY - n * 1280f, 0f);
+                            MapArray[n*3+i].MapTrans.localPosition = new Vector3(fTempX + i * 720f, fTempY - n * 1280f, 0f);
                             MapArray[n * 3 + i].MapTrans.name = MapArray[n * 3 + i].nX + "_" + MapArray[n * 3 + i].nY;
                             MapArray[n*3+i].nMapPos = MapArray[n * 3 + i].nY * nMaxMapX + MapArray[n * 3 + i].nX;
                             // The backup snapshot must match MapArray before the first
@@ -3521,8 +3521,8 @@ namespace LuaFramework
                     }
                     if (bScale)
                     {
-                        float nTemp = Mathf.Lerp(fStartScale, fNextScale, fAutoMoveValue);
-                        SetScale(nTemp);
+                        float fTemp = Mathf.Lerp(fStartScale, fNextScale, fAutoMoveValue);
+                        SetScale(fTemp);
                     }
                 }
             }
@@ -3567,8 +3567,8 @@ namespace LuaFramework
                     SetScale(fNextScale);
                     return;
                 }
-                float nTemp = Mathf.Lerp(fStartScale, fNextScale, fAutoMoveValue);
-                SetScale(nTemp);
+                float fTemp = Mathf.Lerp(fStartScale, fNextScale, fAutoMoveValue);
+                SetScale(fTemp);
             }
             else if (bDelayRefreshMap)
             {
@@ -3830,19 +3830,18 @@ namespace LuaFramework
             MathScr.GetArrayPos(MapTrans.localPosition, vMapSize, 720f, 1280f, out nCenterX, out nCenterY);
             int nCurCenterIndex_X = nCenterX-1;
             int nCurCenterIndex_Y =nCenterY-1;
-            float ntempX = vOrignalPos.x + nCurCenterIndex_X * 720f+360f;
-            float ntempY = vOrignalPos.y - nCurCenterIndex_Y * 1280f-640f;
+            float fTempX = vOrignalPos.x + nCurCenterIndex_X * 720f+360f;
+            float fTempY = vOrignalPos.y - nCurCenterIndex_Y * 1280f-640f;
             for (int n = 0; n < 3; n++)
             {
                 for (int i = 0; i < 3; i++)
                 {
-                    GameObject obj = null;
-                    obj = Instantiate(MapCode.gameObject);
+                    GameObject obj = Instantiate(MapCode.gameObject);
                     obj.transform.SetParent(MapCode.parent,false);
                     obj.transform.localScale = Vector3.one;
                     // Turned 270° about x so that the x-z mesh faces the camera.
                     obj.transform.localEulerAngles = new Vector3(270, 0f, 0f);
-                    obj.transform.localPosition = new Vector3(ntempX+i*720f, ntempY-n*1280f, 0f);
+                    obj.transform.localPosition = new Vector3(fTempX+i*720f, fTempY-n*1280f, 0f);
                     MeshFilter mesbase = Util.Get<MeshFilter>(obj.transform, "Plane");
                     MapArray[n*3+i].MapTrans = obj.transform;
                     MapArray[n * 3 + i].nX = nCurCenterIndex_X + i;
