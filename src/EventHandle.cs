@@ -11,10 +11,10 @@ public class EventHandle : QuickSDKListener {
         QuickSDK.getInstance().setListener(this);
 	}
 
-    public void SetSDKManager(SDKManager scr,QuickSDKCtr scr1)
+    public void SetSDKManager(SDKManager scr,QuickSDKCtr ctr)
     {
         SDKMager = scr;
-        MySDKCtr = scr1;
+        MySDKCtr = ctr;
     }
 
 	/**

@@ -421,12 +421,12 @@ namespace LuaFramework
 
         public void SetWorldActive(bool bWorldAct, bool bMailRootAct, bool bOtherRootAct, bool bBottomAct)
         {
-            bool boldbackact = Canvascr.gameObject.activeSelf != bWorldAct;
+            bool bWorldActChanged = Canvascr.gameObject.activeSelf != bWorldAct;
             Canvascr.gameObject.SetActive(bWorldAct);
             WindowRoot.gameObject.SetActive(bMailRootAct);
             BottomRoot.gameObject.SetActive(bBottomAct);
             OtherRoot.gameObject.SetActive(bOtherRootAct);
-            if(boldbackact && nGameState == 0)
+            if(bWorldActChanged && nGameState == 0)
             {
                 if(!bWorldAct)
                 {
